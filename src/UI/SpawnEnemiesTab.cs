@@ -1,0 +1,22 @@
+/*
+ * Feeds the enemy catalog, the player list (empty when the manager is null) and the enemy category
+ * status into the shared spawn view. isEnemy switches on the enemy search text, countdown banner
+ * and enemy button label.
+ */
+using System.Collections.Generic;
+using RepoManagerMod.Core;
+using RepoManagerMod.Modules;
+using UnityEngine;
+
+namespace RepoManagerMod.UI;
+
+internal sealed class SpawnEnemiesTab
+{
+    public void Draw(SpawnManager spawn, PlayerManager players, PanelState state, PluginConfig config, PermissionManager permission, Rect area)
+    {
+        var entries = spawn.GetEnemies();
+        var players2 = players?.GetPlayers() ?? new List<PlayerSnapshot>();
+        var kind = spawn.Status(SpawnKind.Enemy);
+        SpawnCatalogView.Render(spawn, players2, entries, kind, isEnemy: true, state, config, permission, area);
+    }
+}

@@ -1,0 +1,140 @@
+/*
+ * Draws the world page from top to bottom with a running y cursor: money, free shop, scene
+ * switching, completed layers, then extraction and map actions. Every action calls a WorldManager
+ * method that returns an ok flag and a message, which PanelState.Notify turns into the banner
+ * drawn at the top. Buttons need permission.CanUsePanel and, where a status exists, a supported
+ * FeatureStatus. Text inputs are kept in PanelState so they persist between frames.
+ */
+using RepoManagerMod.Core;
+using RepoManagerMod.Modules;
+
+using UnityEngine;
+
+namespace RepoManagerMod.UI;
+
+internal sealed class WorldTab
+{
+	public void Draw(WorldManager world, PanelState state, PluginConfig config, PermissionManager permission, Rect area)
+	{
+		bool flag = permission.CanUsePanel;
+		float num = area.y;
+		// The content width leaves 16px free on the right; the banner and the shop toggle use it.
+		int num2 = (int)(area.width - 16f);
+		Widgets.FeedbackBanner(new Rect(area.x, num, num2, 28f), state);
+		num += 40f;
+		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "金钱");
+		num += 36f;
+		FeatureStatus moneyStatus = world.MoneyStatus;
+		if (Widgets.ActionButton(new Rect(area.x, num, 110f, 28f), "读取金钱", flag && moneyStatus.Supported))
+		{
+			(bool, string) tuple = world.ReadMoney(out var value);
+			if (tuple.Item1)
+			{
+				// A successful read updates both the slider and the text box; on failure only the
+				// message is shown.
+				state.MoneySlider = value;
+				state.MoneyInput = value.ToString();
+			}
+			state.Notify(tuple.Item2, tuple.Item1);
+		}
+		// The slider and the text box are edited separately and not synced, so moving the slider
+		// leaves the typed number unchanged.
+		state.MoneySlider = Widgets.SliderRow(new Rect(area.x + 124f, num, 240f, 28f), "金钱", state.MoneySlider, 0, 999999, out var _);
+		state.MoneyInput = GUI.TextField(new Rect(area.x + 380f, num, 110f, 28f), state.MoneyInput);
+		if (Widgets.ActionButton(new Rect(area.x + 500f, num, 110f, 28f), "设定金钱", flag && moneyStatus.Supported, accent: true))
+		{
+			// The typed number wins; if it does not parse, for example "12a", the slider value is
+			// sent instead.
+			if (!int.TryParse(state.MoneyInput, out var value2))
+			{
+				value2 = state.MoneySlider;
+			}
+			(bool, string) tuple2 = world.SetMoney(value2);
+			state.Notify(tuple2.Item2, tuple2.Item1);
+		}
+		num += 44f;
+		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "商店");
+		num += 36f;
+		FeatureStatus shopStatus = world.ShopStatus;
+		// Toggle reports a click, not the new value, so the state flag is flipped here before it
+		// is applied.
+		if (Widgets.Toggle(new Rect(area.x, num, num2, 30f), "免费商店", shopStatus.Reason, state.FreeShopOn, flag && shopStatus.Supported, out var changed) && changed)
+		{
+			state.FreeShopOn = !state.FreeShopOn;
+			(bool, string) tuple3 = world.SetFreeShop(state.FreeShopOn);
+			state.Notify(tuple3.Item2, tuple3.Item1);
+		}
+		num += 44f;
+		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "切换场景（输入索引）");
+		num += 36f;
+		// The three inputs are copied to locals, passed by ref to SwitchRow, and written back
+		// afterwards.
+		string text = state.LevelIndexInput;
+		string text2 = state.ShopIndexInput;
+		string text3 = state.ArenaIndexInput;
+		SwitchRow(world.LevelStatus, "关卡", ref text, flag, area.x, ref num, world.SwitchLevel, state);
+		SwitchRow(world.ShopStatus, "商店", ref text2, flag, area.x, ref num, world.SwitchShop, state);
+		SwitchRow(world.ArenaStatus, "竞技场", ref text3, flag, area.x, ref num, world.SwitchArena, state);
+		state.LevelIndexInput = text;
+		state.ShopIndexInput = text2;
+		state.ArenaIndexInput = text3;
+		num += 14f;
+		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "层数进度");
+		num += 36f;
+		GUI.Label(new Rect(area.x, num, 120f, 26f), "已完成层数", Widgets.Label(14, Theme.TextSecondary));
+		state.LayerInput = GUI.TextField(new Rect(area.x + 120f, num, 90f, 26f), state.LayerInput);
+		if (Widgets.ActionButton(new Rect(area.x + 220f, num, 110f, 26f), "设置", flag, accent: true))
+		{
+			// A failed parse leaves 0, so empty or invalid input sets zero layers; this button
+			// checks only the permission.
+			int.TryParse(state.LayerInput, out var value3);
+			(bool, string) tuple4 = world.SetCompletedLayers(value3);
+			state.Notify(tuple4.Item2, tuple4.Item1);
+		}
+		num += 44f;
+		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "撤离");
+		num += 36f;
+		Rect r = new Rect(area.x, num, 160f, 30f);
+		if (Widgets.ActionButton(r, "激活下一撤离点", flag && world.ExtractionStatus.Supported))
+		{
+			(bool, string) tuple5 = world.ActivateNextExtraction();
+			state.Notify(tuple5.Item2, tuple5.Item1);
+		}
+		// The extraction and map buttons share one rect, which moves 170px to the right for each
+		// button.
+		r.x += 170f;
+		if (Widgets.ActionButton(r, "直接完成撤离", flag && world.ExtractionStatus.Supported, accent: true))
+		{
+			(bool, string) tuple6 = world.CompleteExtraction();
+			state.Notify(tuple6.Item2, tuple6.Item1);
+		}
+		r.x += 170f;
+		if (Widgets.ActionButton(r, "揭示地图", flag && world.MapStatus.Supported))
+		{
+			(bool, string) tuple7 = world.RevealMap();
+			state.Notify(tuple7.Item2, tuple7.Item1);
+		}
+	}
+
+	/// <summary>
+	/// Draws a label, an index box and a switch button; input that does not parse is applied as
+	/// index 0. When the feature is unsupported the row shows the status reason, and it always
+	/// advances y by 38px.
+	/// </summary>
+	private static void SwitchRow(FeatureStatus status, string label, ref string input, bool allowed, float x, ref float y, System.Func<int, (bool ok, string message)> apply, PanelState state)
+	{
+		GUI.Label(new Rect(x, y, 90f, 26f), label, Widgets.Label(14, Theme.TextSecondary));
+		input = GUI.TextField(new Rect(x + 96f, y, 90f, 26f), input);
+		if (Widgets.ActionButton(new Rect(x + 196f, y, 110f, 26f), "切换", allowed && status.Supported))
+		{
+			int.TryParse(input, out var value);
+			(bool, string) tuple = apply(value);
+			state.Notify(tuple.Item2, tuple.Item1);
+		}
+		if (!status.Supported)
+		{
+			GUI.Label(new Rect(x + 320f, y, 300f, 26f), status.Reason, Widgets.Label(12, Theme.TextDisabled));
+		}
+		y += 38f;
+	}
+}
