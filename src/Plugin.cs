@@ -17,7 +17,7 @@ namespace RepoManagerMod;
 [BepInPlugin(Guid, Name, Version)]
 public sealed class Plugin : BaseUnityPlugin
 {
-    public const string Guid = "devuser.repomanager";
+    public const string Guid = "priveria.repomanager";
     public const string Name = "MenuKit 模组配置";
     public const string Version = "3.2.0";
 

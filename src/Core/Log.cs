@@ -12,7 +12,7 @@ namespace RepoManagerMod.Core
         private static ManualLogSource _logger;
         private static bool _debug;
 
-        public static void Init(ManualLogSource logger, bool debug)
+        public static void Init(ManualLogSource logger, bool debug = false)
         {
             _logger = logger;
             _debug = debug;

@@ -38,7 +38,7 @@ namespace RepoManagerMod.MenuKit
             // key shows on the next frame.
             MenuKitWidgets.Caption(new Rect(content.x, y, content.width, 24f * s), MenuKitLoc.T("menu.about.hotkeys", _rt.MenuKey, _rt.QuickKey));
             y += 24f * s;
-            MenuKitWidgets.Caption(new Rect(content.x, y, content.width, 24f * s), "RepoManagerMod 3.2.0  ·  priveria.repomanager");
+            MenuKitWidgets.Caption(new Rect(content.x, y, content.width, 24f * s), "RepoManagerMod 3.2.0  ·  " + Plugin.Guid);
             y += 34f * s;
             if (MenuKitWidgets.Button(new Rect(content.x, y, 180f * s, 30f * s), MenuKitLoc.T("menu.home"), true, true)) _rt.Navigate(_rt.Stack.Find("home"));
         }

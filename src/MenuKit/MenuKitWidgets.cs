@@ -315,7 +315,7 @@ namespace RepoManagerMod.MenuKit
         }
 
         /// <summary>Stat card for the home dashboard: value/label with optional accent sheen.</summary>
-        public static void StatCard(Rect r, string value, string label, string hint, bool accent)
+        public static void StatCard(Rect r, string value, string label, string hint = null, bool accent = false)
         {
             // Accent cards blend 12% of the accent into the card colour and add a left bar; the
             // hint line is skipped when the hint is null or empty.

@@ -115,7 +115,7 @@ namespace RepoManagerMod.MenuKit
                     ConfigFile file = info.Instance.Config;
                     if (file == null) continue;
                     // The plugin with this one fixed GUID is never listed or indexed.
-                    if (info.Metadata != null && info.Metadata.GUID == "priveria.repomanager") continue; // 防自噬
+                    if (info.Metadata != null && info.Metadata.GUID == Plugin.Guid) continue; // 防自噬
 
                     // Without metadata, the version shows as "?".
                     var item = new ModItem

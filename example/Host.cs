@@ -1,0 +1,141 @@
+/*
+ * The host: does what BepInEx and the game do for the mod, and no more. It picks a config folder,
+ * loads the plug-ins through the Chainloader stand-in, loads the main-menu scene, then runs frames
+ * and carries out one command a line (see README.md). The tests drive the same class in-process.
+ */
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using BepInEx;
+using BepInEx.Bootstrap;
+using Photon.Pun;
+using Photon.Realtime;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+namespace RepoManagerHost
+{
+    public sealed class Host
+    {
+        public string Root { get; }
+
+        /// <summary>Starts the game: plug-ins from the folder <paramref name="root"/>, then the main menu.</summary>
+        public Host(string root)
+        {
+            Root = Path.GetFullPath(root);
+            Paths.ConfigPath = Path.Combine(Root, "BepInEx", "config");
+            Chainloader.PluginInfos.Clear();
+            PhotonNetwork.Reset();
+            Chainloader.Load(typeof(RepoManagerMod.Plugin));
+            GameWorld.LoadMenu();
+            PlayerLoop.Frame();
+        }
+
+        /// <summary>Quits the game: every object is destroyed.</summary>
+        public void Quit() => PlayerLoop.Shutdown();
+
+        public static void Frames(int n) { for (int i = 0; i < n; i++) PlayerLoop.Frame(); }
+
+        /// <summary>Carries out one command line and returns what it prints.</summary>
+        public string Run(string line)
+        {
+            var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0 || parts[0].StartsWith("#")) return "";
+            string cmd = parts[0].ToLowerInvariant(), arg = parts.Length > 1 ? parts[1].Trim() : "";
+            var words = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            switch (cmd)
+            {
+                case "frames": Frames(int.Parse(arg)); return "";
+                case "wait": Frames((int)Math.Ceiling(float.Parse(arg, CultureInfo.InvariantCulture) / PlayerLoop.FrameTime)); return "";
+                case "key":
+                    if (!Keyboard.Press(arg)) return "error: unknown key " + arg;
+                    Frames(1); return "";
+                case "click":
+                    {
+                        int n = 1, at = arg.LastIndexOf(" @", StringComparison.Ordinal);
+                        if (at >= 0 && int.TryParse(arg.Substring(at + 2), out n)) arg = arg.Substring(0, at);
+                        else n = 1;
+                        var hit = Find(arg, n);
+                        if (hit == null) return "error: no text '" + arg + "' on screen";
+                        GUIRecorder.Click(hit.Value.Rect.center); Frames(1); return "";
+                    }
+                case "clickat":
+                    GUIRecorder.Click(new Vector2(F(words[0]), F(words[1]))); Frames(1); return "";
+                case "drag":
+                    GUIRecorder.MouseDown(new Vector2(F(words[0]), F(words[1])));
+                    GUIRecorder.MouseDrag(new Vector2(F(words[2]), F(words[3])));
+                    GUIRecorder.MouseUp(new Vector2(F(words[2]), F(words[3]))); Frames(1); return "";
+                case "scroll":
+                    {
+                        int sp = arg.LastIndexOf(' ');
+                        var hit = sp > 0 ? Find(arg.Substring(0, sp), 1) : null;
+                        if (hit == null) return "error: no text '" + arg + "' on screen";
+                        GUIRecorder.Scroll(hit.Value.Rect.center, F(arg.Substring(sp + 1))); Frames(1); return "";
+                    }
+                case "type":
+                    foreach (char c in arg) GUIRecorder.KeyDown(KeyCode.None, c);
+                    Frames(1); return "";
+                case "screen":
+                    return string.Join("\n", GUIRecorder.LastFrame.Select(t => t.ToString()));
+                case "load":
+                    if (arg == "menu") GameWorld.LoadMenu();
+                    else if (arg == "level") GameWorld.LoadLevel();
+                    else return "error: load menu | load level";
+                    Frames(1); return "";
+                case "room":
+                    PhotonNetwork.LobbyRooms.Add(new RoomInfo(words[0], int.Parse(words[1]), int.Parse(words[2]), !words.Contains("closed"), !words.Contains("hidden")));
+                    return "";
+                case "lobby":
+                    if (!Enum.TryParse(arg, true, out ServerMode mode)) return "error: lobby answer | silent | refuse";
+                    PhotonNetwork.Server = mode; return "";
+                case "gamelist":
+                    GameWorld.OpenServerList(); Frames(1); return "";
+                case "host": PhotonNetwork.SetRole(true, true); return "";
+                case "client": PhotonNetwork.SetRole(true, false); return "";
+                case "offline": PhotonNetwork.SetRole(false, true); return "";
+                case "state": return State();
+                default: return "error: unknown command " + cmd;
+            }
+        }
+
+        static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+        static DrawnText? Find(string text, int n)
+        {
+            // A text that is exactly TEXT is taken before one that only contains it.
+            var hits = GUIRecorder.LastFrame.Where(t => t.Text == text).ToList();
+            if (hits.Count == 0) hits = GUIRecorder.LastFrame.Where(t => t.Text.Contains(text, StringComparison.Ordinal)).ToList();
+            return n >= 1 && n <= hits.Count ? hits[n - 1] : null;
+        }
+
+        static string State()
+        {
+            var sb = new StringBuilder();
+            sb.Append("scene: ").Append(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name).Append('\n');
+            sb.Append("cursor: ").Append(Cursor.lockState).Append(Cursor.visible ? " visible" : " hidden").Append('\n');
+            sb.Append("player input: ").Append(InputManager.instance != null && InputManager.instance.PlayerInputEnabled ? "on" : "off").Append('\n');
+            sb.Append("photon: ").Append(PhotonNetwork.NetworkClientState).Append(PhotonNetwork.OfflineMode ? " offline" : "")
+              .Append(PhotonNetwork.InRoom ? " in room " + PhotonNetwork.CurrentRoom.Name : "").Append(PhotonNetwork.IsMasterClient ? " master" : "").Append('\n');
+            sb.Append("clipboard: ").Append(GUIUtility.systemCopyBuffer);
+            return sb.ToString();
+        }
+    }
+
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var host = new Host(args.Length > 0 ? args[0] : Directory.GetCurrentDirectory());
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                string output = host.Run(line);
+                if (output.Length > 0) Console.WriteLine(output);
+            }
+            host.Quit();
+            return 0;
+        }
+    }
+}
