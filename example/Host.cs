@@ -7,6 +7,8 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Text;
 using BepInEx;
 using BepInEx.Bootstrap;
@@ -29,6 +31,7 @@ namespace RepoManagerHost
             Chainloader.PluginInfos.Clear();
             PhotonNetwork.Reset();
             Chainloader.Load(typeof(RepoManagerMod.Plugin));
+            Chainloader.Load(typeof(StarLinkLateJoin.LateJoinPlugin));
             GameWorld.LoadMenu();
             PlayerLoop.Frame();
         }
@@ -95,9 +98,22 @@ namespace RepoManagerHost
                 case "host": PhotonNetwork.SetRole(true, true); return "";
                 case "client": PhotonNetwork.SetRole(true, false); return "";
                 case "offline": PhotonNetwork.SetRole(false, true); return "";
+                case "plugin":
+                    if (words.Length != 1) return "error: plugin GUID";
+                    Chainloader.Load(BarePlugin(arg)); Frames(1); return "";
                 case "state": return State();
                 default: return "error: unknown command " + cmd;
             }
+        }
+
+        /// <summary>A plug-in type with nothing but its GUID, made at run time.</summary>
+        static Type BarePlugin(string guid)
+        {
+            var asm = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("Plugin_" + guid), AssemblyBuilderAccess.Run);
+            var type = asm.DefineDynamicModule("Plugin").DefineType("BarePlugin", TypeAttributes.Public | TypeAttributes.Sealed, typeof(BaseUnityPlugin));
+            type.SetCustomAttribute(new CustomAttributeBuilder(typeof(BepInPlugin).GetConstructors()[0], new object[] { guid, guid, "1.0.0" }));
+            type.DefineDefaultConstructor(MethodAttributes.Public);
+            return type.CreateType();
         }
 
         static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
