@@ -389,7 +389,7 @@ namespace RepoManagerMod.Core
         /// Uses the name-only method lookup, and a null args becomes an empty array for a
         /// parameterless call.
         /// </summary>
-        public static ReflectResult InvokeStatic(Type type, string name, object[] args)
+        public static ReflectResult InvokeStatic(Type type, string name, params object[] args)
         {
             MethodInfo method = GetMethod(type, name, null, instance: false);
             if (method == null)
@@ -415,7 +415,7 @@ namespace RepoManagerMod.Core
         /// The method is looked up on the target's runtime type, with the same overload choice and
         /// unwrapping as InvokeStatic.
         /// </summary>
-        public static ReflectResult InvokeInstance(object target, string name, object[] args)
+        public static ReflectResult InvokeInstance(object target, string name, params object[] args)
         {
             if (target == null)
             {
@@ -647,6 +647,10 @@ namespace RepoManagerMod.Core
                 return value;
             }
             Type type = Nullable.GetUnderlyingType(targetType) ?? targetType;
+            if (type.IsInstanceOfType(value))
+            {
+                return value;
+            }
             if (type.IsEnum)
             {
                 try
@@ -671,7 +675,7 @@ namespace RepoManagerMod.Core
             }
             else if ((type == typeof(int) || type == typeof(long) || type == typeof(float) || type == typeof(double)) && TryAsInt(value, out var result2))
             {
-                // Every numeric target goes through TryAsInt and is then widened to the target
+                // A value of another type goes through TryAsInt and is then widened to the target
                 // type. For example, "7" written to a float member becomes 7f.
                 if (type == typeof(int))
                 {

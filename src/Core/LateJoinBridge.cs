@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using BepInEx.Configuration;
-using RepoManagerMod.Game;
 using UnityEngine;
 
 namespace RepoManagerMod.Core

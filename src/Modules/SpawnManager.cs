@@ -210,7 +210,7 @@ namespace RepoManagerMod.Modules
         }
 
         /// <summary>生成一个目录条目，成功返回 true。位置按设置解析；计数钳为 1~20。</summary>
-        public (bool, string) Spawn(SpawnEntry entry, int count, int targetPlayerIndex, SpawnPosition position)
+        public (bool ok, string msg) Spawn(SpawnEntry entry, int count, int targetPlayerIndex, SpawnPosition position)
         {
             if (entry == null) { return (false, "生成条目为空。"); }
             if (!entry.Supported) { return (false, "该条目不可用（反射未命中），已置灰。"); }
