@@ -87,6 +87,10 @@ namespace RepoManagerHost
                     else if (arg == "level") GameWorld.LoadLevel();
                     else return "error: load menu | load level";
                     Frames(1); return "";
+                case "player":
+                    if (words.Length < 3 || !int.TryParse(words[1], out int health) || !int.TryParse(words[2], out int max)) return "error: player NAME HEALTH MAX [dead]";
+                    if (!UnityEngine.Object.FindObjectOfType<LevelManager>()) return "error: no level loaded (load level)";
+                    GameWorld.AddPlayer(words[0], health, max, words.Contains("dead")); Frames(1); return "";
                 case "room":
                     PhotonNetwork.LobbyRooms.Add(new RoomInfo(words[0], int.Parse(words[1]), int.Parse(words[2]), !words.Contains("closed"), !words.Contains("hidden")));
                     return "";
@@ -134,6 +138,28 @@ namespace RepoManagerHost
             sb.Append("player input: ").Append(InputManager.instance != null && InputManager.instance.PlayerInputEnabled ? "on" : "off").Append('\n');
             sb.Append("photon: ").Append(PhotonNetwork.NetworkClientState).Append(PhotonNetwork.OfflineMode ? " offline" : "")
               .Append(PhotonNetwork.InRoom ? " in room " + PhotonNetwork.CurrentRoom.Name : "").Append(PhotonNetwork.IsMasterClient ? " master" : "").Append('\n');
+            if (PhotonNetwork.InRoom) sb.Append("room players: ").Append(string.Join(", ", PhotonNetwork.PlayerList.Select(p => p.ToString()))).Append('\n');
+            foreach (var e in PhotonNetwork.SentEvents) sb.Append("event: ").Append(e).Append('\n');
+            var level = UnityEngine.Object.FindObjectOfType<LevelManager>();
+            if (level)
+            {
+                foreach (var p in UnityEngine.Object.FindObjectsOfType<PlayerController>())
+                    sb.Append("player: ").Append(p.playerName).Append(' ').Append(p.playerHealth.health).Append('/').Append(p.playerHealth.maxHealth)
+                      .Append(p.isDead ? " dead" : "").Append(p.godMode ? " god" : "").Append(p.isLocalPlayer ? " local" : "").Append(p.isHost ? " host" : "")
+                      .Append(" at ").Append(p.transform.position).Append('\n');
+                foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>())
+                    if (t.gameObject.scene.name == GameWorld.LevelScene && !t.GetComponent<PlayerController>())
+                        sb.Append("object: ").Append(t.name).Append(" at ").Append(t.position).Append('\n');
+                foreach (var x in UnityEngine.Object.FindObjectsOfType<ExtractionPoint>())
+                    sb.Append("extraction: ").Append(x.name).Append(x.isCompleted ? " completed" : x.isActive ? " active" : " idle").Append('\n');
+                var shop = UnityEngine.Object.FindObjectOfType<Shop>();
+                sb.Append("money: ").Append(UnityEngine.Object.FindObjectOfType<RoundManager>().money)
+                  .Append(" · levels completed: ").Append(UnityEngine.Object.FindObjectOfType<RunManager>().levelsCompleted)
+                  .Append(" · level ").Append(level.levelIndex).Append(" · shop ").Append(shop.shopIndex).Append(" (prices ×").Append(shop.priceMultiplier).Append(')')
+                  .Append(" · arena ").Append(UnityEngine.Object.FindObjectOfType<ArenaManager>().arenaIndex)
+                  .Append(" · map ").Append(level.mapRevealed ? "revealed" : "hidden").Append('\n');
+                sb.Append("sounds: ").Append(string.Join(", ", UnityEngine.Object.FindObjectOfType<AudioManager>().played)).Append('\n');
+            }
             sb.Append("clipboard: ").Append(GUIUtility.systemCopyBuffer);
             return sb.ToString();
         }
