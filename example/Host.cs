@@ -155,7 +155,7 @@ namespace RepoManagerHost
                 var shop = UnityEngine.Object.FindObjectOfType<Shop>();
                 sb.Append("money: ").Append(UnityEngine.Object.FindObjectOfType<RoundManager>().money)
                   .Append(" · levels completed: ").Append(UnityEngine.Object.FindObjectOfType<RunManager>().levelsCompleted)
-                  .Append(" · level ").Append(level.levelIndex).Append(" · shop ").Append(shop.shopIndex).Append(" (prices ×").Append(shop.priceMultiplier).Append(')')
+                  .Append(" · level ").Append(level.levelIndex).Append(" · shop ").Append(shop.shopIndex).Append(" (prices ×").Append(shop.priceMultiplier.ToString(CultureInfo.InvariantCulture)).Append(')')
                   .Append(" · arena ").Append(UnityEngine.Object.FindObjectOfType<ArenaManager>().arenaIndex)
                   .Append(" · map ").Append(level.mapRevealed ? "revealed" : "hidden").Append('\n');
                 sb.Append("sounds: ").Append(string.Join(", ", UnityEngine.Object.FindObjectOfType<AudioManager>().played)).Append('\n');

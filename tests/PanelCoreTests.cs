@@ -110,13 +110,16 @@ namespace RepoManagerMod.Tests
             Assert.True(world.SetMoney(1234).ok);
             Assert.True(world.ReadMoney(out int money).ok);
             Assert.Equal(1234, money);
+            var shop = Object.FindObjectOfType<Shop>();
+            shop.priceMultiplier = 1.5f;
             Assert.True(world.SetFreeShop(true).ok);
-            Assert.Contains("(prices ×0)", s.Run("state"));
+            Assert.Equal(0f, shop.priceMultiplier);
             Assert.True(world.SetFreeShop(false).ok);
+            Assert.Equal(1.5f, shop.priceMultiplier);
             Assert.True(world.SwitchLevel(2).ok && world.SwitchShop(1).ok && world.SwitchArena(3).ok);
             Assert.True(world.SetCompletedLayers(4).ok);
             Assert.True(world.RevealMap().ok);
-            Assert.Contains("money: 1234 · levels completed: 4 · level 2 · shop 1 (prices ×1) · arena 3 · map revealed", s.Run("state"));
+            Assert.Contains("money: 1234 · levels completed: 4 · level 2 · shop 1 (prices ×1.5) · arena 3 · map revealed", s.Run("state"));
 
             Assert.False(world.CompleteExtraction().ok);
             Assert.True(world.ActivateNextExtraction().ok);
