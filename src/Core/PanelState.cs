@@ -79,7 +79,7 @@ namespace RepoManagerMod.Core
         /// The message stays visible for 4 seconds of real time: a call at 100.0 sets FeedbackUntil
         /// to 104.0, unaffected by the game's time scale.
         /// </summary>
-        public void Notify(string message, bool ok)
+        public void Notify(string message, bool ok = true)
         {
             FeedbackMessage = message;
             FeedbackOk = ok;

@@ -168,7 +168,7 @@ namespace RepoManagerMod.MenuKit
                 // is called once per click.
                 if (MenuKitWidgets.Toggle(new Rect(content.x, y, content.width, 28f * s), (o.Danger ? "⚠ " : "") + o.Label, ref v))
                 {
-                    var res = _bridge.SetBool(o.Key, v);
+                    (bool Success, string Message) res = _bridge.SetBool(o.Key, v);
                     _state.Notify(o.Label + "：" + res.Message, res.Success);
                 }
                 GUI.enabled = true;
@@ -190,7 +190,7 @@ namespace RepoManagerMod.MenuKit
                 if (MenuKitWidgets.Dropdown(new Rect(content.x + 220f * s, y, content.width - 220f * s, 28f * s),
                     "lj_" + o.Key, "", o.EnumNames ?? new string[0], ref idx))
                 {
-                    var res = _bridge.SetEnumIndex(o.Key, idx);
+                    (bool Success, string Message) res = _bridge.SetEnumIndex(o.Key, idx);
                     _state.Notify(o.Label + "：" + res.Message, res.Success);
                 }
                 GUI.enabled = true;

@@ -104,8 +104,10 @@ internal static class Widgets
 	}
 
 	/// <summary>液态玻璃操作按钮；enabled=false 时呈禁用态。</summary>
-	public static bool ActionButton(Rect r, string label, bool enabled, bool accent = false)
+	public static bool ActionButton(Rect r, string label, bool enabled, bool accent = false, bool primary = false, bool danger = false)
 	{
+		// Primary and danger buttons both take the accent look.
+		accent = accent || primary || danger;
 		// A disabled button creates no GUI.Button at all, so it can never report a click and
 		// always returns false.
 		if (!enabled)
