@@ -211,6 +211,7 @@ namespace UnityEngine
         internal static void BeginPass(Event e)
         {
             Clips.Clear();
+            OpenViews.Clear();
             ControlCounter = 0;
             NextControlName = null;
             GUI.enabled = true;
@@ -256,6 +257,17 @@ namespace UnityEngine
         }
 
         internal static void PopClip() { if (Clips.Count > 0) Clips.Pop(); }
+
+        /// <summary>A scroll view's state between passes, kept by control id as Unity does.</summary>
+        internal sealed class ScrollView { public Rect Position; public Vector2 Max, Scroll; public bool Apply; }
+        static readonly Dictionary<int, ScrollView> ScrollViews = new Dictionary<int, ScrollView>();
+        internal static readonly Stack<ScrollView> OpenViews = new Stack<ScrollView>();
+        internal static ScrollView ScrollState(int id)
+        {
+            if (!ScrollViews.TryGetValue(id, out var st)) ScrollViews[id] = st = new ScrollView();
+            OpenViews.Push(st);
+            return st;
+        }
     }
 
     public static class GUIUtility
@@ -332,6 +344,7 @@ namespace UnityEngine
             return selected;
         }
 
+        static float SliderStart, SliderStartX;
         public static float HorizontalSlider(Rect r, float value, float left, float right) =>
             HorizontalSlider(r, value, left, right, skin.horizontalSlider, skin.horizontalSliderThumb);
         public static float HorizontalSlider(Rect r, float value, float left, float right, GUIStyle slider, GUIStyle thumb)
@@ -339,13 +352,24 @@ namespace UnityEngine
             int id = GUIRecorder.NewControl();
             var e = Event.current;
             if (!enabled) return value;
-            bool press = e.type == EventType.MouseDown && e.button == 0 && GUIRecorder.Under(r);
-            if (press) GUIUtility.hotControl = id;
-            if (press || ((e.type == EventType.MouseDrag || e.type == EventType.MouseUp) && GUIUtility.hotControl == id))
+            // As in Unity: a press jumps to the pointer and starts a drag; a drag moves the value by
+            // the pointer's travel since the press; the release only lets go.
+            float x = e.mousePosition.x - r.x, perPixel = r.width > 0 ? (right - left) / r.width : 0f;
+            if (e.type == EventType.MouseDown && e.button == 0 && GUIRecorder.Under(r))
             {
-                float t = r.width > 0 ? Mathf.Clamp01((e.mousePosition.x - r.x) / r.width) : 0f;
-                value = left + (right - left) * t;
-                if (e.type == EventType.MouseUp) GUIUtility.hotControl = 0;
+                GUIUtility.hotControl = id;
+                value = SliderStart = left + perPixel * x;
+                SliderStartX = x;
+                e.Use();
+            }
+            else if (e.type == EventType.MouseDrag && GUIUtility.hotControl == id)
+            {
+                value = Mathf.Clamp(SliderStart + perPixel * (x - SliderStartX), Math.Min(left, right), Math.Max(left, right));
+                e.Use();
+            }
+            else if (e.type == EventType.MouseUp && GUIUtility.hotControl == id)
+            {
+                GUIUtility.hotControl = 0;
                 e.Use();
             }
             return value;
@@ -382,19 +406,27 @@ namespace UnityEngine
         public static void EndGroup() => GUIRecorder.PopClip();
 
         public static Vector2 BeginScrollView(Rect r, Vector2 scroll, Rect view) => BeginScrollView(r, scroll, view, false, false);
+        /// <summary>As in Unity, the wheel is taken in EndScrollView (so the innermost view under the
+        /// pointer gets it first) and the new offset is returned by this view's next BeginScrollView.</summary>
         public static Vector2 BeginScrollView(Rect r, Vector2 scroll, Rect view, bool alwaysH, bool alwaysV)
         {
-            var e = Event.current;
-            float maxY = Math.Max(0, view.height - r.height), maxX = Math.Max(0, view.width - r.width);
-            if (e.type == EventType.ScrollWheel && GUIRecorder.Under(r))
-            {
-                scroll = new Vector2(scroll.x, scroll.y + e.delta.y * 20f);
-                e.Use();
-            }
-            scroll = new Vector2(Mathf.Clamp(scroll.x, 0, maxX), Mathf.Clamp(scroll.y, 0, maxY));
+            var st = GUIRecorder.ScrollState(GUIRecorder.NewControl());
+            if (st.Apply) { scroll = st.Scroll; st.Apply = false; }
+            st.Position = r;
+            st.Max = new Vector2(Math.Max(0, view.width - r.width), Math.Max(0, view.height - r.height));
+            scroll = st.Scroll = new Vector2(Mathf.Clamp(scroll.x, 0, st.Max.x), Mathf.Clamp(scroll.y, 0, st.Max.y));
             GUIRecorder.PushClip(r, scroll);
             return scroll;
         }
-        public static void EndScrollView() => GUIRecorder.PopClip();
+        public static void EndScrollView()
+        {
+            GUIRecorder.PopClip();
+            var st = GUIRecorder.OpenViews.Pop();
+            var e = Event.current;
+            if (e.type != EventType.ScrollWheel || !GUIRecorder.Under(st.Position)) return;
+            st.Scroll = new Vector2(st.Scroll.x, Mathf.Clamp(st.Scroll.y + e.delta.y * 20f, 0, st.Max.y));
+            st.Apply = true;
+            e.Use();
+        }
     }
 }
