@@ -40,7 +40,7 @@ namespace RepoManagerMod.MenuKit
             // Buttons row.
             MenuKitWidgets.Section(new Rect(content.x, _y, content.width, 22f * s), MenuKitLoc.T("page.components.basic"), false);
             _y += 28f * s;
-            if (MenuKitWidgets.Button(new Rect(content.x, _y, 140f * s, 30f * s), MenuKitLoc.T("menu.demoButton"), true, false)) MenuKitWidgets.Toast("Button clicked", 3f);
+            if (MenuKitWidgets.Button(new Rect(content.x, _y, 140f * s, 30f * s), MenuKitLoc.T("menu.demoButton"), true, false)) MenuKitWidgets.Toast(MenuKitLoc.T("menu.demoClicked"), 3f);
             if (MenuKitWidgets.Button(new Rect(content.x + 152f * s, _y, 140f * s, 30f * s), MenuKitLoc.T("menu.testToast"), true, true)) MenuKitWidgets.Toast(MenuKitLoc.T("menu.testToastText"), 3f);
             _y += 38f * s;
             // By now _y has moved down a row, so subtracting 38 scaled units puts this third
@@ -73,11 +73,11 @@ namespace RepoManagerMod.MenuKit
             // Foldout.
             if (GUI.Button(new Rect(content.x, _y, content.width, 28f * s), (Collapsed ? "▶ " : "▼ ") + MenuKitLoc.T("menu.demoFoldout"), MenuKitWidgets.Styles.BreadcrumbActive))
             { Collapsed = !Collapsed; _rt.SetCollapsed(this, Collapsed); }
-            // When collapsed, the body is skipped and _y does not advance, so the list section
-            // moves up by the 60 scaled units (32 + 28) the body would take.
+            _y += 32f * s;
+            // When collapsed, the body is skipped and _y does not advance past it, so the list
+            // section moves up by the 28 scaled units the body would take.
             if (!Collapsed)
             {
-                _y += 32f * s;
                 MenuKitWidgets.Label(new Rect(content.x + 16f * s, _y, content.width - 16f * s, 24f * s), MenuKitLoc.T("menu.demoFoldBody"), true);
                 _y += 28f * s;
             }
@@ -88,21 +88,23 @@ namespace RepoManagerMod.MenuKit
             _y += 28f * s;
             _searchText = MenuKitWidgets.TextField(new Rect(content.x, _y, Mathf.Min(320f * s, content.width), 28f * s), _searchText, MenuKitLoc.T("menu.demoSearch"), 128);
             _y += 34f * s;
-            // Fills the remaining height down to the content bottom but never less than 120 scaled
-            // units, so on a short window the list runs past content.yMax.
-            Rect listArea = new Rect(content.x, _y, content.width, Mathf.Max(120f * s, content.yMax - _y));
+            // Fills the remaining visible height (the page draws into a tall view, so content.yMax is
+            // far below the screen) but never less than 120 scaled units.
+            Rect listArea = new Rect(content.x, _y, content.width, Mathf.Max(120f * s, MenuKitWidgets.ViewRect.height - _y));
             const float rowH = 30f;
             // The scroll content is 20 rows of 30, which is 600 units at scale 1. The returned
             // scroll position must be kept for the next frame.
             _listScroll = MenuKitWidgets.ScrollList(listArea, _listScroll, rowH * s * 20, r =>
             {
-                for (int i = 0; i < 20; i++)
+                for (int i = 0, n = 0; i < 20; i++)
                 {
-                    // Rows are placed from 0 inside the scroll area rather than from _y. Each row
-                    // is 4 units shorter than its step to leave a gap, and even rows use the
-                    // normal style while odd rows use the muted one.
-                    Rect row = new Rect(r.x, i * rowH * s, r.width, (rowH - 4f) * s);
-                    GUI.Label(row, MenuKitLoc.T("menu.demoList") + " " + (i + 1), i % 2 == 0 ? MenuKitWidgets.Styles.Label : MenuKitWidgets.Styles.Muted);
+                    // Rows without the search text are skipped. The rest are placed from 0 inside the
+                    // scroll area rather than from _y. Each row is 4 units shorter than its step to
+                    // leave a gap, and even rows use the normal style while odd rows use the muted one.
+                    string text = MenuKitLoc.T("menu.demoList") + " " + (i + 1);
+                    if (!text.ToLowerInvariant().Contains(_searchText.ToLowerInvariant())) continue;
+                    Rect row = new Rect(r.x, n++ * rowH * s, r.width, (rowH - 4f) * s);
+                    GUI.Label(row, text, i % 2 == 0 ? MenuKitWidgets.Styles.Label : MenuKitWidgets.Styles.Muted);
                 }
             });
         }

@@ -74,7 +74,7 @@ namespace RepoManagerMod.MenuKit
                 ["zh"] = new Dictionary<string, string>
                 {
                     ["menu.title"] = "MenuKit 模组配置",
-                    ["menu.subtitle"] = "已加载模组配置 · F6",
+                    ["menu.subtitle"] = "已加载模组配置 · {0}",
                     ["menu.close"] = "关闭",
                     ["menu.back"] = "返回",
                     ["menu.home"] = "主页",
@@ -104,7 +104,7 @@ namespace RepoManagerMod.MenuKit
                     ["menu.status.mods"] = "模组",
                     ["menu.status.entries"] = "配置项",
                     ["menu.status.fav"] = "收藏",
-                    ["menu.status.hint"] = "F6 主面板 · F7 快速面板 · Esc 返回",
+                    ["menu.status.hint"] = "{0} 主面板 · {1} 快速面板 · Esc 返回",
 
                     ["menu.home.title"] = "MenuKit 模组配置",
                     ["menu.home.desc"] = "按模组浏览所有已加载 BepInEx 插件的 ConfigFile，直接改值并写回该插件自己的配置。",
@@ -203,6 +203,7 @@ namespace RepoManagerMod.MenuKit
                     ["theme.crystal"] = "冰晶玻璃",
                     ["menu.glass"] = "玻璃",
                     ["menu.demoButton"] = "演示按钮",
+                    ["menu.demoClicked"] = "已点击演示按钮",
                     ["menu.demoDanger"] = "危险操作",
                     ["menu.demoToggle"] = "演示开关",
                     ["menu.demoSlider"] = "演示滑条",
@@ -258,7 +259,7 @@ namespace RepoManagerMod.MenuKit
                 ["en"] = new Dictionary<string, string>
                 {
                     ["menu.title"] = "MenuKit",
-                    ["menu.subtitle"] = "Loaded mod configs · F6",
+                    ["menu.subtitle"] = "Loaded mod configs · {0}",
                     ["menu.close"] = "Close",
                     ["menu.back"] = "Back",
                     ["menu.home"] = "Home",
@@ -288,7 +289,7 @@ namespace RepoManagerMod.MenuKit
                     ["menu.status.mods"] = "Mods",
                     ["menu.status.entries"] = "Entries",
                     ["menu.status.fav"] = "Favorites",
-                    ["menu.status.hint"] = "F6 main · F7 quick · Esc back",
+                    ["menu.status.hint"] = "{0} main · {1} quick · Esc back",
 
                     ["menu.home.title"] = "MenuKit mod configs",
                     ["menu.home.desc"] = "Browse every loaded BepInEx plugin ConfigFile by mod and edit values in place.",
@@ -387,6 +388,7 @@ namespace RepoManagerMod.MenuKit
                     ["theme.crystal"] = "Crystal glass",
                     ["menu.glass"] = "Glass",
                     ["menu.demoButton"] = "Demo button",
+                    ["menu.demoClicked"] = "Button clicked",
                     ["menu.demoDanger"] = "Danger action",
                     ["menu.demoToggle"] = "Demo toggle",
                     ["menu.demoSlider"] = "Demo slider",

@@ -93,10 +93,10 @@ namespace RepoManagerMod.MenuKit
         /// <summary>全局搜索：本页贡献的可跳转项。</summary>
         public virtual IEnumerable<MenuSearchEntry> SearchEntries()
         {
-            // The default gives one entry that points to the page, with a null third argument.
+            // The default gives one entry that opens the page through the live runtime.
             // Both texts are looked up at the moment of enumeration, so they follow the current
             // language. When PathKey is not overridden, the title and the path show the same text.
-            yield return new MenuSearchEntry(MenuKitLoc.T(TitleKey), MenuKitLoc.T(PathKey), null);
+            yield return new MenuSearchEntry(MenuKitLoc.T(TitleKey), MenuKitLoc.T(PathKey), () => MenuKitRuntime.Instance?.GoTo(this));
         }
     }
 }

@@ -584,13 +584,14 @@ public sealed class MenuKitRuntime : MonoBehaviour
         if (!quick)
         {
             // The last page is restored only in Main mode and only when RememberPage is set, by
-            // pushing it on top of the current stack.
+            // pushing it on top of the current stack; otherwise the window opens at the root page.
             if (Config.RememberPage.Value)
             {
                 // Restore the last page shown.
                 MenuKitPage page = Stack.Find(_lastPageId);
                 if (page != null && Stack.Top != page) Stack.Push(page);
             }
+            else Stack.PopToRoot();
             Stack.Top?.OnShow();
         }
         else
@@ -787,6 +788,9 @@ public sealed class MenuKitRuntime : MonoBehaviour
             // The menu skin is the base everything is drawn on.
             GUISkin previous = GUI.skin;
             GUI.skin = Styles.Skin;
+            // IMGUI gives a click to the first control drawn under it, so the window's controls are
+            // switched off while the dropdown or modal drawn after them is open.
+            GUI.enabled = !MenuKitWidgets.IsDropdownOpen && !MenuKitWidgets.IsModalOpen;
 
             if (IsQuick)
             {
@@ -803,6 +807,7 @@ public sealed class MenuKitRuntime : MonoBehaviour
                     2, new Color(0, 0, 0, bd.a)));
                 DrawMainWindow(full);
             }
+            GUI.enabled = true;
 
             // Dropdown, toasts and modal are drawn after the window, so they appear on top of it.
             MenuKitWidgets.DrawDropdownOverlay();
@@ -856,7 +861,7 @@ public sealed class MenuKitRuntime : MonoBehaviour
         GUI.DrawTexture(new Rect(win.x, win.y + TopBarH * s - 1f, win.width, 1f), MenuKitStyles.Rounded(1, Styles.Theme.Border));
         GUI.DrawTexture(new Rect(win.x + 18 * s, win.y + 17 * s, 3 * s, 20 * s), MenuKitStyles.Rounded(2, Styles.Theme.Accent));
         GUI.Label(new Rect(win.x + 28 * s, win.y + 7 * s, 320 * s, StatusH * s), "MenuKit", Styles.TopTitle);
-        GUI.Label(new Rect(win.x + 28 * s, win.y + 30 * s, 320 * s, 18 * s), MenuKitLoc.T("menu.subtitle"), Styles.Caption);
+        GUI.Label(new Rect(win.x + 28 * s, win.y + 30 * s, 320 * s, 18 * s), MenuKitLoc.T("menu.subtitle", MenuKey), Styles.Caption);
 
         // The top-bar controls are laid out right to left: close, then theme, then the search box
         // to the left of the theme button.
@@ -929,7 +934,11 @@ public sealed class MenuKitRuntime : MonoBehaviour
             inner.y += 30 * s;
             inner.height -= 30 * s;
         }
+        // The search hits are drawn over the page after it, so the page takes no input while they show.
+        bool enabled = GUI.enabled;
+        GUI.enabled = enabled && string.IsNullOrEmpty(_search);
         DrawPage(Stack.Top, inner);
+        GUI.enabled = enabled;
 
         DrawStatusBar(win);
 
@@ -983,7 +992,7 @@ public sealed class MenuKitRuntime : MonoBehaviour
         if (GUI.Button(new Rect(side.x + 10 * s, bottom, side.width - 20 * s, 30 * s),
             "◎  " + MenuKitLoc.T(MenuThemes.Get(_theme).NameKey), Styles.Button)) CycleTheme();
         GUI.Label(new Rect(side.x + Pad * s, bottom + 34 * s, side.width - 20 * s, 24 * s),
-            "F6 " + MenuKitLoc.T("menu.shortMenu") + "  ·  F7 " + MenuKitLoc.T("menu.shortQuick"), Styles.Caption);
+            MenuKey + " " + MenuKitLoc.T("menu.shortMenu") + "  ·  " + QuickKey + " " + MenuKitLoc.T("menu.shortQuick"), Styles.Caption);
     }
 
     /// <summary>
@@ -1061,7 +1070,7 @@ public sealed class MenuKitRuntime : MonoBehaviour
             + "   ·   " + MenuKitLoc.T("menu.status.entries") + " " + ModConfigCatalog.TotalEntries
             + "   ·   " + MenuKitLoc.T("menu.status.fav") + " " + MenuFavorites.Count;
         GUI.Label(new Rect(r.x + 16 * s, r.y, r.width * 0.6f, r.height), left, Styles.Caption);
-        GUI.Label(new Rect(r.xMax - 44 * s - r.width * 0.4f, r.y, r.width * 0.4f, r.height), MenuKitLoc.T("menu.status.hint"), Styles.CaptionRight);
+        GUI.Label(new Rect(r.xMax - 44 * s - r.width * 0.4f, r.y, r.width * 0.4f, r.height), MenuKitLoc.T("menu.status.hint", MenuKey, QuickKey), Styles.CaptionRight);
     }
 
     /// <summary>Matches shown under the search box, drawn on top of everything so nothing obscures them.</summary>
@@ -1198,7 +1207,7 @@ public sealed class MenuKitRuntime : MonoBehaviour
         catch (System.Exception ex) { LogWarn("quick page: " + ex.Message); GUI.Label(inner, MenuKitLoc.T("menu.error"), Styles.Muted); }
 
         GUI.Label(new Rect(win.x + 14 * s, win.yMax - 34 * s, win.width - 28 * s, 24 * s),
-            "F7 " + MenuKitLoc.T("menu.quick.close") + "   ·   F6 " + MenuKitLoc.T("menu.quick.full"), Styles.Caption);
+            QuickKey + " " + MenuKitLoc.T("menu.quick.close") + "   ·   " + MenuKey + " " + MenuKitLoc.T("menu.quick.full"), Styles.Caption);
         // Calling OpenWindow(false) while already open only switches the mode, so the saved cursor
         // state is kept.
         if (GUI.Button(new Rect(win.xMax - 132 * s, win.yMax - 38 * s, 118 * s, 28 * s), MenuKitLoc.T("menu.quick.openFull"), Styles.Button))

@@ -253,9 +253,10 @@ namespace RepoManagerMod.MenuKit
         public static bool Button(Rect r, string text, bool enabled = true, bool accent = false, bool danger = false)
         {
             // GUI.enabled is saved and restored so that a disabled button does not disable the
-            // controls drawn after it. Danger takes precedence over accent when both are set.
+            // controls drawn after it, nor enable itself inside disabled GUI. Danger takes precedence
+            // over accent when both are set.
             bool oldEnabled = GUI.enabled;
-            GUI.enabled = enabled;
+            GUI.enabled = oldEnabled && enabled;
             GUIStyle st = danger ? Styles.DangerButton : (accent ? Styles.AccentButton : Styles.Button);
             bool clicked = GUI.Button(r, text, st);
             GUI.enabled = oldEnabled;
