@@ -1196,7 +1196,7 @@ public sealed class MenuKitRuntime : MonoBehaviour
         GUI.DrawTexture(new Rect(win.x, bar.yMax - 1f, win.width, 1f), MenuKitStyles.Rounded(1, Styles.Theme.Border));
         GUI.DrawTexture(new Rect(win.x + 16 * s, win.y + 15 * s, 3 * s, 18 * s), MenuKitStyles.Rounded(2, Styles.Theme.Accent));
         GUI.Label(new Rect(win.x + StatusH * s, win.y + 6 * s, win.width - 80 * s, 24 * s), MenuKitLoc.T("menu.quick"), Styles.TopTitle);
-        GUI.Label(new Rect(win.x + StatusH * s, win.y + StatusH * s, win.width - 80 * s, 16 * s), MenuKitLoc.T("menu.quick.subtitle"), Styles.Caption);
+        GUI.Label(new Rect(win.x + StatusH * s, win.y + StatusH * s, win.width - 80 * s, 16 * s), MenuKitLoc.T("menu.quick.subtitle", QuickKey), Styles.Caption);
         if (GUI.Button(new Rect(win.xMax - 40 * s, win.y + 9 * s, 28 * s, 28 * s), "×", Styles.IconButton)) Close();
 
         // Content height is the window minus the 46 bar, one pad and the 34 footer; the page is

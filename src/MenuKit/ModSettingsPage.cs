@@ -389,7 +389,7 @@ namespace RepoManagerMod.MenuKit
             // The star toggles membership. Toggle's result picks the "added" or "removed" toast.
             if (MenuKitWidgets.StarButton(new Rect(row.xMax - starSize - 2f * s, row.y + (row.height - starSize) / 2f, starSize, starSize), MenuFavorites.Contains(favKey)))
             {
-                MenuKitWidgets.Toast(MenuFavorites.Toggle(favKey) ? MenuKitLoc.T("menu.mods.favAdded") : MenuKitLoc.T("menu.mods.favRemoved"), 3f);
+                MenuKitWidgets.Toast(MenuFavorites.Toggle(favKey) ? MenuKitLoc.T("menu.mods.favAdded", _rt.QuickKey) : MenuKitLoc.T("menu.mods.favRemoved"), 3f);
             }
 
             // The control sits to the left of the star, 8·s clear of it.

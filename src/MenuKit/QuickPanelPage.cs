@@ -57,7 +57,7 @@ namespace RepoManagerMod.MenuKit
             // plus a 10*s gap before the search box.
             if (MenuKitRuntime.Instance == null || !MenuKitRuntime.Instance.IsQuick)
             {
-                MenuKitWidgets.PageHeader(new Rect(content.x, y, content.width, 66f * s), MenuKitLoc.T("menu.quick.title"), MenuKitLoc.T("menu.quick.desc"), IsHighlighted);
+                MenuKitWidgets.PageHeader(new Rect(content.x, y, content.width, 66f * s), MenuKitLoc.T("menu.quick.title"), MenuKitLoc.T("menu.quick.desc", _rt.QuickKey), IsHighlighted);
                 y += 76f * s;
             }
 
