@@ -3,7 +3,8 @@
  * text the mod asks to draw is recorded with its screen rect (groups and scroll views translate
  * and clip), and controls answer the mouse and key events that the host injected. A click is a
  * mouse down then a mouse up inside the same control; a click on a text field focuses it; typed
- * characters go to the focused field; the wheel scrolls the scroll view under the pointer.
+ * characters go to the focused field; the wheel scrolls the innermost scroll view under the
+ * pointer; a slider jumps to a press and follows the drag.
  */
 using System;
 using System.Collections.Generic;
