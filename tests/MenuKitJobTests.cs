@@ -147,15 +147,15 @@ namespace RepoManagerMod.Tests
             Assert.True(s.Shows("主页  /  设置") && s.Shows("主面板键：F6") && s.Shows("取消"));
             s.Run("click 主面板键", "key F7");
             Assert.True(s.Shows("两个热键不能相同") && s.Shows("主面板键：F6"));
-            s.Run("click 主面板键", "key F8", "key F8", "key F6");
-            Assert.Contains("菜单键 = F8", s.ConfigFile(Mine));
+            s.Run("click 主面板键", "key F9", "key F9", "key F6");
+            Assert.Contains("菜单键 = F9", s.ConfigFile(Mine));
             Assert.Empty(s.Texts);
-            s.Run("key F8");
-            Assert.True(s.Shows("F8 主面板 · F7 快速面板") && s.Shows("F8 菜单"));
+            s.Run("key F9");
+            Assert.True(s.Shows("F9 主面板 · F7 快速面板") && s.Shows("F9 菜单"));
             var title = At("MenuKit");
             s.Run("key F7");
             var bar = At("快速面板");
-            s.Run("drag " + Pt(bar.x + 100, bar.y + 5) + " " + Pt(bar.x, bar.y + 105), "key F8",
+            s.Run("drag " + Pt(bar.x + 100, bar.y + 5) + " " + Pt(bar.x, bar.y + 105), "key F9",
                 "drag " + Pt(title.x + 5, title.y + 5) + " " + Pt(title.x + 105, title.y + 55), "scroll 界面缩放 5",
                 "click 打开菜单时屏蔽游戏输入", "click 再次打开时回到上次页面", "click 重置窗口位置");
             Same(title, At("MenuKit"));
@@ -165,9 +165,9 @@ namespace RepoManagerMod.Tests
             Assert.Contains("打开时回到上次页面 = false", s.ConfigFile(Mine));
             s.Run("key F7");
             Same(bar, At("快速面板"));
-            s.Run("key F7", "key F8");
+            s.Run("key F7", "key F9");
             Assert.True(s.Shows("快捷操作"));
-            s.Run("key F8", "load level", "key F8");
+            s.Run("key F9", "load level", "key F9");
             Assert.Contains("player input: on", s.Run("state"));
             s.Run("click 设置");
             var scale = At("界面缩放");
@@ -176,7 +176,7 @@ namespace RepoManagerMod.Tests
             Assert.NotEqual(title.height, At("MenuKit").height);
             s.Run("click 中文   ▼", "click English", "frames 1");
             Assert.Contains("语言 = en", s.ConfigFile(Mine));
-            Assert.True(s.Shows("Home  /  Settings") && s.Shows("Main key：F8"));
+            Assert.True(s.Shows("Home  /  Settings") && s.Shows("Main key：F9"));
         }
 
         [Fact]
