@@ -32,6 +32,8 @@ public sealed class Plugin : BaseUnityPlugin
     PanelState _state;
     PermissionManager _permission;
     HotkeyManager _hotkey;
+    GameBridge _bridge;
+    TabRenderer _renderer;
     SpawnManager _spawn;
     CheatManager _cheats;
     LateJoinEnhancements _enhancements;
@@ -60,13 +62,13 @@ public sealed class Plugin : BaseUnityPlugin
             _permission = new PermissionManager(config);
             _permission.Refresh();
             _hotkey = new HotkeyManager(config);
-            var bridge = new GameBridge();
+            var bridge = _bridge = new GameBridge();
             var world = new WorldManager(bridge);
             _spawn = new SpawnManager(bridge);
             _cheats = new CheatManager(bridge, config);
             var lateJoin = new LateJoinBridge();
             _enhancements = new LateJoinEnhancements(bridge, config, world);
-            var renderer = new TabRenderer
+            var renderer = _renderer = new TabRenderer
             {
                 Players = new PlayerManager(bridge), Spawn = _spawn, World = world, Cheats = _cheats,
                 LateJoinBridge = lateJoin, Enhancements = _enhancements,
@@ -90,7 +92,12 @@ public sealed class Plugin : BaseUnityPlugin
         catch (System.Exception e) { Logger.LogError($"[{Name}] 初始化失败：{e}"); }
     }
 
-    private void OnSceneLoaded(Scene scene, LoadSceneMode mode) => _permission.Refresh();
+    // A new scene gets a new SpawnManager: its catalogs hold the previous scene's spawner entries.
+    private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        _permission.Refresh();
+        _renderer.Spawn = _spawn = new SpawnManager(_bridge);
+    }
 
     private void Update()
     {

@@ -73,7 +73,9 @@ namespace RepoManagerMod.MenuKit
             // work.
             _bridge.Refresh(false);
             float s = MenuKitWidgets.Scale;
-            bool allowed = _perm.CanUsePanel;
+            // Controls drawn before the dropdown overlay would take its clicks, so edits wait while
+            // it is open.
+            bool allowed = _perm.CanUsePanel && !MenuKitWidgets.IsDropdownOpen;
             float y = content.y;
 
             MenuKitWidgets.PageHeader(new Rect(content.x, y, content.width, 76f * s),
@@ -247,6 +249,7 @@ namespace RepoManagerMod.MenuKit
 
         private float DrawEnhancements(Rect content, float y, float s, bool allowed)
         {
+            GUI.enabled = allowed;
             bool guard = _config.EnhSpawnGuard.Value;
             if (MenuKitWidgets.Toggle(new Rect(content.x, y, content.width, 28f * s), MenuKitLoc.T("menu.starlink.guard"), ref guard))
                 _config.EnhSpawnGuard.Value = guard;
@@ -294,6 +297,7 @@ namespace RepoManagerMod.MenuKit
             if (MenuKitWidgets.Toggle(new Rect(content.x, y, content.width, 28f * s), MenuKitLoc.T("menu.starlink.sound"), ref snd))
                 _config.EnhBroadcastSound.Value = snd;
             y += 32f * s;
+            GUI.enabled = true;
             // With no enhancements module, the row shows 0 joins and "—".
             GUI.Label(new Rect(content.x, y, content.width, 22f * s),
                 MenuKitLoc.T("menu.starlink.joinedThisSession") + "：" + (_enh != null ? _enh.JoinedCount : 0) + "    ·    " + (_enh != null ? _enh.LastEventText : "—"),

@@ -98,9 +98,10 @@ namespace RepoManagerMod.Modules
             // below calls GetCatalog.
             FeatureStatus status = _bridge.Probe(featureName, GameBridge.SpawnerTypes, "生成器 / 资源库");
             // 有生成器但目录枚举到空，仍判定为不支持。
+            // (A new status, so the bridge's cached status for the capability stays as probed.)
             if (GetCatalog(kind).Count == 0 && status.Supported)
             {
-                status.Supported = false;
+                status = new FeatureStatus { Supported = false };
                 status.Reason = "已找到生成器类型，但未能枚举到可生成条目（成员名需本机核对）。";
             }
             return status;

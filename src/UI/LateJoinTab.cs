@@ -44,8 +44,12 @@ internal sealed class LateJoinTab
     {
         // 每帧刷新一次选项。
         bridge.Refresh();
+        // While a field has focus the buffers below keep the typed text.
+        state.TextFieldFocused = GUIUtility.keyboardControl != 0;
 
-        var allowed = permission.CanUsePanel;
+        // Controls drawn before the dropdown popup would take its clicks, so edits wait while it
+        // is open.
+        var allowed = permission.CanUsePanel && string.IsNullOrEmpty(Widgets.OpenKey);
         var cursor = area.y;
 
         Widgets.FeedbackBanner(new Rect(area.x, cursor, area.width, 26f), state);
@@ -205,19 +209,23 @@ internal sealed class LateJoinTab
             var usable = allowed && o.Supported;
 
             // While no text field is focused, the buffer is reset to the live value every frame so
-            // outside changes show up; during typing, the buffer keeps the user's text.
+            // outside changes show up; during typing, the buffer keeps the user's text. A float
+            // option shows its own value and is sent as its text, as the MenuKit page sends it.
+            var isFloat = o.Kind == LateJoinOptionKind.Float;
+            var live = isFloat ? o.FloatValue.ToString() : o.IntValue.ToString();
             if (!state.TextFieldFocused)
-                state.SetNumBuffer(o.Key, o.IntValue.ToString());
-            var buf = state.NumBuffer(o.Key, o.IntValue.ToString());
+                state.SetNumBuffer(o.Key, live);
+            var buf = state.NumBuffer(o.Key, live);
             var newBuf = Widgets.IntRow(r, o.Label, buf, usable, 8);
             state.SetNumBuffer(o.Key, newBuf);
 
-            // A value is sent only on an Enter keydown when the text parses as an int and differs
-            // from the current one, so non-numeric input and unchanged numbers produce no
-            // notification.
-            if (usable && EnterPressed() && int.TryParse(newBuf, out var n) && n != o.IntValue)
+            // A value is sent only on an Enter keydown when the text parses as the option's number
+            // and differs from the current one, so non-numeric input and unchanged numbers produce
+            // no notification.
+            var n = 0;
+            if (usable && EnterPressed() && (isFloat ? float.TryParse(newBuf, out var f) && f != o.FloatValue : int.TryParse(newBuf, out n) && n != o.IntValue))
             {
-                var (ok, text) = bridge.SetInt(o.Key, n);
+                var (ok, text) = isFloat ? bridge.SetString(o.Key, newBuf) : bridge.SetInt(o.Key, n);
                 state.Notify($"{o.Label}：{text}", ok);
             }
         }

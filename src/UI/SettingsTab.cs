@@ -60,13 +60,13 @@ internal sealed class SettingsTab
         // caller flips its config entry itself.
         Widgets.Toggle(new Rect(area.x, y, w, 32), "仅主机可用", "关闭后已装模组的其他玩家也能打开面板。",
             config.HostOnly.Value, true, out var fired);
-        if (fired) { config.HostOnly.Value = !config.HostOnly.Value; state.Notify("已切换「仅主机可用」。", true); }
+        if (fired) { config.HostOnly.Value = !config.HostOnly.Value; permission.Refresh(); state.Notify("已切换「仅主机可用」。", true); }
         y += 42;
         // The same flag variable is reused for every toggle; each out call overwrites it before it
         // is read.
         Widgets.Toggle(new Rect(area.x, y, w, 32), "主机开放给其他玩家", "仅在「仅主机可用」关闭时生效。",
             config.HostOpenToOthers.Value, true, out fired);
-        if (fired) { config.HostOpenToOthers.Value = !config.HostOpenToOthers.Value; state.Notify("已切换「主机开放」。", true); }
+        if (fired) { config.HostOpenToOthers.Value = !config.HostOpenToOthers.Value; permission.Refresh(); state.Notify("已切换「主机开放」。", true); }
         y += 46;
 
         // —— UI ——

@@ -37,9 +37,9 @@ internal sealed class WorldTab
 			}
 			state.Notify(tuple.Item2, tuple.Item1);
 		}
-		// The slider and the text box are edited separately and not synced, so moving the slider
-		// leaves the typed number unchanged.
-		state.MoneySlider = Widgets.SliderRow(new Rect(area.x + 124f, num, 240f, 28f), "金钱", state.MoneySlider, 0, 999999, out var _);
+		// Moving the slider writes its value into the text box, which 设定金钱 sends.
+		state.MoneySlider = Widgets.SliderRow(new Rect(area.x + 124f, num, 240f, 28f), "金钱", state.MoneySlider, 0, 999999, out var moved);
+		if (moved) state.MoneyInput = state.MoneySlider.ToString();
 		state.MoneyInput = GUI.TextField(new Rect(area.x + 380f, num, 110f, 28f), state.MoneyInput);
 		if (Widgets.ActionButton(new Rect(area.x + 500f, num, 110f, 28f), "设定金钱", flag && moneyStatus.Supported, accent: true))
 		{
