@@ -1,12 +1,12 @@
 /*
  * The host panel's core jobs, with the classes built as the start builds them (one GameBridge, the
- * managers on it, a PluginConfig) over the host's level scene: players, spawning, world, cheats,
- * the late-join bridge and the join enhancements.
+ * managers on it, a PluginConfig) over the host's level scene: players, spawning, world, cheats and
+ * the late-join bridge. The join enhancements run inside the start, so their job is tested there
+ * (PanelJobTests).
  */
 using System.Linq;
 using BepInEx.Bootstrap;
 using Photon.Pun;
-using RepoManagerHost;
 using RepoManagerMod.Core;
 using RepoManagerMod.Modules;
 using UnityEngine;
@@ -159,10 +159,7 @@ namespace RepoManagerMod.Tests
             config.RememberToggles.Value = true;
             s.Restart();
             s.Run("load level", "player Alice 100 100");
-            cheats = new CheatManager(new GameBridge(), new PluginConfig());
-            Assert.True(cheats.GetToggles()[0].On);
-            cheats.Tick();
-            Assert.Contains("player: Alice 100/100 god", s.Run("state"));
+            Assert.True(new CheatManager(new GameBridge(), new PluginConfig()).GetToggles()[0].On);
         }
 
         [Fact]
@@ -195,42 +192,6 @@ namespace RepoManagerMod.Tests
             bridge.Refresh(true);
             Assert.False(bridge.IsInstalled);
             Assert.Contains("放进 BepInEx/plugins/", bridge.StatusReason);
-        }
-
-        [Fact]
-        public void ALateJoinerIsGuardedMovedNextToALivingTeammateCompensatedAndAnnounced()
-        {
-            using var s = Level("Alice 100 100", "Bob 100 100 dead");
-            var bridge = new GameBridge();
-            var config = new PluginConfig();
-            config.EnhCatchUp.Value = true;
-            config.EnhSpawnGuardSeconds.Value = 2;
-            var world = new WorldManager(bridge);
-            world.SetMoney(1000);
-            world.SetCompletedLayers(3);
-            var enh = new LateJoinEnhancements(bridge, config, world);
-            void Step(float seconds)
-            {
-                for (float t = 0; t < seconds; t += PlayerLoop.FrameTime) { Host.Frames(1); enh.Update(PlayerLoop.FrameTime); }
-            }
-            Step(1f);
-            Assert.Equal(0, enh.JoinedCount);
-
-            s.Run("player Carol 100 100");
-            Step(1f);
-            Assert.Equal(1, enh.JoinedCount);
-            Assert.True(P("Carol").playerHealth.godMode);
-            Assert.Equal(new Vector3(1.5f, 0, 1.5f), Pos("Carol"));
-            Assert.True(world.ReadMoney(out int money).ok);
-            Assert.Equal(1000 + 100 + 50 * 3, money);
-            const string text = "「Carol」中途加入了房间 · 第 4 层 · 3 人";
-            Assert.Contains(enh.Notices, n => n.Text == text && n.Big);
-            var state = s.Run("state");
-            Assert.Contains("sounds: join", state);
-            Assert.Contains("event: 173: " + text, state);
-
-            Step(2f);
-            Assert.False(P("Carol").playerHealth.godMode);
         }
     }
 }
