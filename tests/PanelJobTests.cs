@@ -235,9 +235,9 @@ namespace RepoManagerMod.Tests
         public void SettingsAreSavedAndTakeEffectAtOnce()
         {
             using var s = new HostSession();
-            s.Run("key F8", "click 设置", "click F8", "key Backspace", "key Backspace", "type Foo", "click 应用");
+            s.Run("key F8", "click 设置", "click F8", "key Backspace", "key Backspace", "type 5", "click 应用");
             Assert.True(s.Shows("× 无法识别的按键名"));
-            s.Run("click Foo", "key Backspace", "key Backspace", "key Backspace", "type F9", "click 应用", "key F8");
+            s.Run("click 5", "key Backspace", "type F9", "click 应用", "key F8");
             Assert.True(s.Shows("热键 F9"));
             s.Run("key F9");
             Assert.Empty(s.Texts);

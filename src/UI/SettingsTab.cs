@@ -37,9 +37,9 @@ internal sealed class SettingsTab
         _hotkeyInput = ki;
         if (GUI.Button(new Rect(area.x + 284, y, 90, 28), "应用"))
         {
-            // Case-insensitive enum name parse; Enum.TryParse also accepts numeric text, and a
-            // failed parse leaves the config unchanged and shows an error instead.
-            if (Enum.TryParse<KeyCode>(ki, true, out var key))
+            // Case-insensitive enum name parse; numeric text that names no key is refused too, and
+            // a failed parse leaves the config unchanged and shows an error instead.
+            if (Enum.TryParse<KeyCode>(ki, true, out var key) && Enum.IsDefined(typeof(KeyCode), key))
             {
                 config.PanelHotkey.Value = key;
                 state.Notify($"面板热键已设为 {key}", true);
