@@ -62,18 +62,18 @@ public sealed class Plugin : BaseUnityPlugin
             _permission = new PermissionManager(config);
             _permission.Refresh();
             _hotkey = new HotkeyManager(config);
-            var bridge = _bridge = new GameBridge();
-            var world = new WorldManager(bridge);
-            _spawn = new SpawnManager(bridge);
-            _cheats = new CheatManager(bridge, config);
+            _bridge = new GameBridge();
+            var world = new WorldManager(_bridge);
+            _spawn = new SpawnManager(_bridge);
+            _cheats = new CheatManager(_bridge, config);
             var lateJoin = new LateJoinBridge();
-            _enhancements = new LateJoinEnhancements(bridge, config, world);
-            var renderer = _renderer = new TabRenderer
+            _enhancements = new LateJoinEnhancements(_bridge, config, world);
+            _renderer = new TabRenderer
             {
-                Players = new PlayerManager(bridge), Spawn = _spawn, World = world, Cheats = _cheats,
+                Players = new PlayerManager(_bridge), Spawn = _spawn, World = world, Cheats = _cheats,
                 LateJoinBridge = lateJoin, Enhancements = _enhancements,
             };
-            _panel = new PanelWindow(_state, config, _permission, _hotkey, renderer);
+            _panel = new PanelWindow(_state, config, _permission, _hotkey, _renderer);
             _menuKit.RegisterPage(new StarLinkMenuPage(_menuKit, lateJoin, _enhancements, _state, config, _permission));
             SceneManager.sceneLoaded += OnSceneLoaded;
 
