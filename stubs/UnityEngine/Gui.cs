@@ -29,7 +29,6 @@ namespace UnityEngine
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum TextClipping { Overflow, Clip }
     public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
     public enum TextureFormat { RGBA32 = 4 }
     public enum FilterMode { Point, Bilinear, Trilinear }
@@ -51,7 +50,6 @@ namespace UnityEngine
         }
         public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
         public void SetPixel(int x, int y, Color c) => _pixels[y * width + x] = c;
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
         public void Apply() { }
     }
 
@@ -72,7 +70,7 @@ namespace UnityEngine
     public class GUIStyleState
     {
         public Texture2D background { get; set; }
-        public Color textColor { get; set; } = Color.black;
+        public Color textColor { get; set; } = new Color(0, 0, 0);
     }
 
     public class GUIContent
@@ -93,10 +91,8 @@ namespace UnityEngine
         public TextAnchor alignment { get; set; }
         public bool wordWrap { get; set; }
         public bool richText { get; set; }
-        public TextClipping clipping { get; set; }
         public float fixedHeight { get; set; }
         public float fixedWidth { get; set; }
-        public Vector2 contentOffset { get; set; }
         public RectOffset padding { get; set; } = new RectOffset();
         public RectOffset margin { get; set; } = new RectOffset();
         public RectOffset border { get; set; } = new RectOffset();
@@ -105,21 +101,18 @@ namespace UnityEngine
         public GUIStyleState hover { get; set; } = new GUIStyleState();
         public GUIStyleState active { get; set; } = new GUIStyleState();
         public GUIStyleState focused { get; set; } = new GUIStyleState();
-        public GUIStyleState onNormal { get; set; } = new GUIStyleState();
         public GUIStyleState onHover { get; set; } = new GUIStyleState();
-        public GUIStyleState onActive { get; set; } = new GUIStyleState();
-        public GUIStyleState onFocused { get; set; } = new GUIStyleState();
 
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
         {
             if (other == null) return;
             name = other.name; font = other.font; fontSize = other.fontSize; fontStyle = other.fontStyle;
-            alignment = other.alignment; wordWrap = other.wordWrap; richText = other.richText; clipping = other.clipping;
-            fixedHeight = other.fixedHeight; fixedWidth = other.fixedWidth; contentOffset = other.contentOffset;
+            alignment = other.alignment; wordWrap = other.wordWrap; richText = other.richText;
+            fixedHeight = other.fixedHeight; fixedWidth = other.fixedWidth;
             padding = Copy(other.padding); margin = Copy(other.margin); border = Copy(other.border); overflow = Copy(other.overflow);
             normal = Copy(other.normal); hover = Copy(other.hover); active = Copy(other.active); focused = Copy(other.focused);
-            onNormal = Copy(other.onNormal); onHover = Copy(other.onHover); onActive = Copy(other.onActive); onFocused = Copy(other.onFocused);
+            onHover = Copy(other.onHover);
         }
         static RectOffset Copy(RectOffset o) => new RectOffset(o.left, o.right, o.top, o.bottom);
         static GUIStyleState Copy(GUIStyleState s) => new GUIStyleState { background = s.background, textColor = s.textColor };
@@ -133,7 +126,6 @@ namespace UnityEngine
             foreach (char c in content?.text ?? "") w += c > 0x2E80 ? size : size * 0.6f;
             return new Vector2(w + padding.horizontal, size * 1.3f + padding.vertical);
         }
-        public float CalcHeight(GUIContent content, float width) => CalcSize(content).y;
     }
 
     public class ScriptableObject : Object
@@ -148,9 +140,6 @@ namespace UnityEngine
         public GUIStyle button { get; set; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
         public GUIStyle box { get; set; } = new GUIStyle();
         public GUIStyle textField { get; set; } = new GUIStyle();
-        public GUIStyle textArea { get; set; } = new GUIStyle();
-        public GUIStyle toggle { get; set; } = new GUIStyle();
-        public GUIStyle window { get; set; } = new GUIStyle();
         public GUIStyle horizontalSlider { get; set; } = new GUIStyle();
         public GUIStyle horizontalSliderThumb { get; set; } = new GUIStyle();
         public GUIStyle verticalScrollbar { get; set; } = new GUIStyle();
@@ -286,11 +275,8 @@ namespace UnityEngine
         static GUISkin _skin;
         public static bool enabled { get; set; } = true;
         public static int depth { get; set; }
-        public static Color color { get; set; } = Color.white;
         public static Color contentColor { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
 
-        public static void Label(Rect r, string text) => GUIRecorder.Record(r, text);
         public static void Label(Rect r, string text, GUIStyle style) => GUIRecorder.Record(r, text);
         public static void Label(Rect r, GUIContent content, GUIStyle style) => GUIRecorder.Record(r, content?.text);
         public static void Box(Rect r, string text) => GUIRecorder.Record(r, text);
@@ -327,8 +313,6 @@ namespace UnityEngine
             return false;
         }
 
-        public static bool Toggle(Rect r, bool value, string text) => Toggle(r, value, text, skin.toggle);
-        public static bool Toggle(Rect r, bool value, string text, GUIStyle style) => Button(r, new GUIContent(text), style) ? !value : value;
 
         public static int SelectionGrid(Rect r, int selected, string[] texts, int xCount) => SelectionGrid(r, selected, texts, xCount, skin.button);
         public static int SelectionGrid(Rect r, int selected, string[] texts, int xCount, GUIStyle style)
