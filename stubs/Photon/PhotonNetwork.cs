@@ -34,14 +34,12 @@ namespace Photon.Pun
         public static bool OfflineMode { get; set; } = true;
         public static ClientState NetworkClientState { get; private set; } = ClientState.PeerCreated;
         public static bool IsConnected => OfflineMode || (NetworkClientState != ClientState.PeerCreated && NetworkClientState != ClientState.Disconnected);
-        public static bool IsConnectedAndReady => IsConnected && NetworkClientState != ClientState.ConnectingToMasterServer && NetworkClientState != ClientState.JoiningLobby;
         public static bool InLobby => NetworkClientState == ClientState.JoinedLobby;
         public static Room CurrentRoom { get; private set; }
         public static bool InRoom => CurrentRoom != null;
         public static Player LocalPlayer { get; private set; } = new Player(1, "Player", true) { IsMasterClient = true };
         public static bool IsMasterClient => OfflineMode || (CurrentRoom != null && LocalPlayer.IsMasterClient);
         public static Player[] PlayerList => CurrentRoom?.Players.Values.OrderBy(p => p.ActorNumber).ToArray() ?? new Player[0];
-        public static Player[] PlayerListOthers => PlayerList.Where(p => !p.IsLocal).ToArray();
 
         public static void AddCallbackTarget(object target) { if (!Targets.Contains(target)) Targets.Add(target); }
         public static void RemoveCallbackTarget(object target) => Targets.Remove(target);

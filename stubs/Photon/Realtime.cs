@@ -9,10 +9,10 @@ namespace Photon.Realtime
     public enum ClientState
     {
         PeerCreated, ConnectingToMasterServer, ConnectedToMasterServer, JoiningLobby, JoinedLobby,
-        Joining, Joined, Leaving, Disconnecting, Disconnected
+        Joining, Joined, Disconnecting, Disconnected
     }
 
-    public enum DisconnectCause { None, DisconnectByClientLogic, ExceptionOnConnect, ServerTimeout, ClientTimeout }
+    public enum DisconnectCause { None, DisconnectByClientLogic, ExceptionOnConnect }
 
     public class RoomInfo
     {
@@ -58,17 +58,11 @@ namespace Photon.Realtime
         void OnRoomListUpdate(List<RoomInfo> roomList);
     }
 
-    public enum ReceiverGroup { Others, All, MasterClient }
-
-    public class RaiseEventOptions
-    {
-        public ReceiverGroup Receivers { get; set; }
-    }
+    public class RaiseEventOptions { }
 
     public struct SendOptions
     {
         public bool Reliability;
         public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
-        public static readonly SendOptions SendUnreliable = new SendOptions { Reliability = false };
     }
 }
