@@ -52,6 +52,7 @@ namespace RepoManagerMod.Tests
         {
             Host.Quit();
             Console.SetOut(_stdout);
+            Directory.Delete(Root, true);
         }
     }
 }
