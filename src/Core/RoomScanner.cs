@@ -72,10 +72,11 @@ namespace RepoManagerMod.Core
         public void OnRoomListUpdate(List<RoomInfo> roomList)
         {
             if (!RoomStore.Scanning) return;
-            int listed = 0;
-            foreach (var r in roomList) if (!r.RemovedFromList) listed++;
-            if (roomList.Count == 0) { RoomStore.Take(roomList, MenuKitLoc.T("menu.rooms.sourceEmpty")); End(MenuKitLoc.T("menu.rooms.lobbyEmpty")); }
-            else { RoomStore.Take(roomList, MenuKitLoc.T(listed == 0 ? "menu.rooms.sourceNone" : "menu.rooms.sourceMod")); End(null); }
+            // The source names an empty lobby, a list with no listed room, or a plain scan.
+            bool empty = roomList.Count == 0;
+            RoomStore.Take(roomList, "");
+            RoomStore.Source = MenuKitLoc.T(empty ? "menu.rooms.sourceEmpty" : RoomStore.TotalRooms == 0 ? "menu.rooms.sourceNone" : "menu.rooms.sourceMod");
+            End(empty ? MenuKitLoc.T("menu.rooms.lobbyEmpty") : null);
         }
 
         /// <summary>Ends the scan with an error text (null on success) and gives the client back.</summary>
