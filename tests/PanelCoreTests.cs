@@ -20,10 +20,11 @@ namespace RepoManagerMod.Tests
         static Vector3 Pos(string name) => P(name).transform.position;
         static Vector3[] Copies(string name) => Object.FindObjectsOfType<Transform>().Where(t => t.name == name + "(Clone)").Select(t => t.position).ToArray();
 
+        /// <summary>A level with these players, hosted in a Photon room as the panel is used.</summary>
         static HostSession Level(params string[] players)
         {
             var s = new HostSession();
-            s.Run("load level");
+            s.Run("host", "load level");
             s.Run(players.Select(p => "player " + p).ToArray());
             return s;
         }
@@ -158,7 +159,7 @@ namespace RepoManagerMod.Tests
             config = new PluginConfig();
             config.RememberToggles.Value = true;
             s.Restart();
-            s.Run("load level", "player Alice 100 100");
+            s.Run("host", "load level", "player Alice 100 100");
             Assert.True(new CheatManager(new GameBridge(), new PluginConfig()).GetToggles()[0].On);
         }
 

@@ -14,10 +14,11 @@ namespace RepoManagerMod.Tests
 {
     public class PanelJobTests
     {
+        /// <summary>A level with these players, hosted in a Photon room as the panel is used.</summary>
         static HostSession Level(params string[] players)
         {
             var s = new HostSession();
-            s.Run("load level");
+            s.Run("host", "load level");
             s.Run(players.Select(p => "player " + p).ToArray());
             return s;
         }
@@ -89,7 +90,7 @@ namespace RepoManagerMod.Tests
             using var s = new HostSession();
             s.Run("key F8", "click 生成物品");
             Assert.True(s.Shows("该类目不可用"));
-            s.Run("load level", "player Alice 100 100", "player Bob 40 100", "click 搜索物品", "type gr");
+            s.Run("host", "load level", "player Alice 100 100", "player Bob 40 100", "click 搜索物品", "type gr");
             Assert.True(s.Shows("Grenade") && s.Shows("请先从上方选择一个条目。"));
             Assert.False(s.Shows("Health Pack"));
             var track = At("数量");
@@ -156,7 +157,7 @@ namespace RepoManagerMod.Tests
             s.Run("click 作弊开关");
             Flip(s, "无敌");
             s.Restart();
-            s.Run("load level", "player Alice 100 100", "frames 1");
+            s.Run("host", "load level", "player Alice 100 100", "frames 1");
             Assert.Contains("player: Alice 100/100 god", s.Run("state"));
         }
 

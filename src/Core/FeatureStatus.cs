@@ -1,8 +1,8 @@
 /*
  * Detects which game capabilities exist by resolving candidate type names through GameReflector,
  * caching per-capability results and resolved types until Invalidate clears both. Players are
- * found by reflection. EnumeratePlayers first reads a static player collection on Photon's network
- * type, then falls back to finding scene objects of the player-controller type. GetLocalPlayerRaw
+ * found by reflection. EnumeratePlayers first finds scene objects of the player-controller type,
+ * then falls back to a static player collection on Photon's network type. GetLocalPlayerRaw
  * scans that list for a true local flag before asking Photon for LocalPlayer. The static helpers
  * read a flag or an integer from a player object and return false or 0 whenever the read fails.
  */
@@ -108,9 +108,9 @@ namespace RepoManagerMod.Core
         // ---- 玩家枚举 ------------------------------------------------------------------------
 
         /// <summary>
-        /// 枚举本局所有玩家：先取 Photon 自带的玩家集合（PhotonNetwork.PlayerList /
-        /// OtherPlayers 等）；为空时退回对玩家控制器类型（<see cref="PlayerControllerTypes"/>）
-        /// 调用 UnityEngine.Object.FindObjectsOfType。
+        /// 枚举本局所有玩家：先对玩家控制器类型（<see cref="PlayerControllerTypes"/>）调用
+        /// UnityEngine.Object.FindObjectsOfType；场景里没有时才退回 Photon 自带的玩家集合
+        /// （PhotonNetwork.PlayerList / OtherPlayers 等）。
         /// </summary>
         public List<object> EnumeratePlayers()
         {
@@ -118,19 +118,6 @@ namespace RepoManagerMod.Core
 
             // Types here are looked up through GameReflector on every call rather than through the
             // caches.
-            Type ptype = GameReflector.FindType(PhotonNetworkTypes);
-            if (ptype != null)
-            {
-                ReflectResult r = GameReflector.ProbeStaticMember(ptype, "PlayerList", "OtherPlayers", "ConnectedPlayers", "Players");
-                if (r.Success)
-                {
-                    foreach (object p in GameReflector.SafeEnumerable(r.Value)) players.Add(p);
-                    // A non-empty Photon collection is returned as is and the scene search is
-                    // skipped. An empty one falls through to the scene search.
-                    if (players.Count > 0) return players;
-                }
-            }
-
             Type controllerType = GameReflector.FindType(PlayerControllerTypes);
             if (controllerType != null)
             {
@@ -142,10 +129,21 @@ namespace RepoManagerMod.Core
                     ReflectResult found = GameReflector.InvokeStatic(objectType, "FindObjectsOfType", new object[] { controllerType });
                     if (found.Success)
                     {
-                        // This path yields controller components, while the Photon path yields
-                        // Photon player entries, so callers may receive either kind of object.
                         foreach (object p in GameReflector.SafeEnumerable(found.Value)) players.Add(p);
+                        // The level's controllers are returned as they are; only an empty scene
+                        // falls through to Photon's collection.
+                        if (players.Count > 0) return players;
                     }
+                }
+            }
+
+            Type ptype = GameReflector.FindType(PhotonNetworkTypes);
+            if (ptype != null)
+            {
+                ReflectResult r = GameReflector.ProbeStaticMember(ptype, "PlayerList", "OtherPlayers", "ConnectedPlayers", "Players");
+                if (r.Success)
+                {
+                    foreach (object p in GameReflector.SafeEnumerable(r.Value)) players.Add(p);
                 }
             }
 
