@@ -116,6 +116,8 @@ namespace RepoManagerMod.Tests
             Assert.Equal("主页  /  设置", stack.Breadcrumb());
             stack.Replace(new LoggedPage("raw", log));
             Assert.Equal("主页  /  raw", stack.Breadcrumb());
+            stack.Replace(null);
+            Assert.Equal("主页  /  raw", stack.Breadcrumb());
             stack.Pop();
             Assert.Equal(new[]
             {
@@ -126,6 +128,17 @@ namespace RepoManagerMod.Tests
             stack.Push(new LoggedPage("x", log));
             stack.PopToRoot();
             Assert.Equal("主页", stack.Breadcrumb());
+        }
+
+        [Fact]
+        public void InitializeReopensTheLastPageStoredByAnEarlierSession()
+        {
+            using var s = new HostSession();
+            var file = NewFile();
+            file.Bind("MenuKit", "上次页面", "home", "").Value = "settings";
+            var rt = new GameObject("menu").AddComponent<MenuKitRuntime>();
+            rt.Initialize(file);
+            Assert.Equal("主页  /  设置", rt.Stack.Breadcrumb());
         }
 
         [Fact]

@@ -130,6 +130,11 @@ namespace RepoManagerMod.Tests
             var state = s.Run("state");
             Assert.Contains("extraction: Extraction Point A completed", state);
             Assert.Contains("extraction: Extraction Point B active", state);
+
+            Assert.True(GameReflector.SetInstanceProp(shop, "priceMultiplier", 0.25).Success);
+            Assert.Equal(0.25f, shop.priceMultiplier);
+            Assert.True(GameReflector.SetInstanceProp(shop, "priceMultiplier", "0.75").Success);
+            Assert.Equal(0.75f, shop.priceMultiplier);
         }
 
         [Fact]
@@ -161,6 +166,14 @@ namespace RepoManagerMod.Tests
             s.Restart();
             s.Run("host", "load level", "player Alice 100 100");
             Assert.True(new CheatManager(new GameBridge(), new PluginConfig()).GetToggles()[0].On);
+        }
+
+        [Fact]
+        public void LabelStylesAreKeptApartByTheirAlpha()
+        {
+            var solid = RepoManagerMod.UI.Widgets.Label(14, new Color(1, 1, 1, 1));
+            var faded = RepoManagerMod.UI.Widgets.Label(14, new Color(1, 1, 1, 0.5f));
+            Assert.Equal((1f, 0.5f), (solid.normal.textColor.a, faded.normal.textColor.a));
         }
 
         [Fact]

@@ -201,6 +201,9 @@ namespace RepoManagerMod.Tests
             Assert.Contains("迟到追赶补偿 = true", cfg);
             Assert.Contains("出生保护秒数 = 10", cfg);
             Assert.True(s.Shows("本次会话中途加入：0"));
+
+            s.Run("client", "load menu", "key F6", "click 中途加入", "click 迟到追赶补偿");
+            Assert.Contains("迟到追赶补偿 = true", s.ConfigFile("RepoManagerMod.cfg"));
         }
 
         [Fact]

@@ -9,6 +9,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using UnityEngine;
 
@@ -673,10 +674,20 @@ namespace RepoManagerMod.Core
                     return result;
                 }
             }
+            else if ((type == typeof(float) || type == typeof(double)) && double.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out var real))
+            {
+                // Float and double members keep the fraction: 0.5 or "0.5" is stored as 0.5.
+                return type == typeof(float) ? (object)(float)real : real;
+            }
+            else if (type == typeof(long) && long.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Integer, CultureInfo.InvariantCulture, out var wide))
+            {
+                // A long member takes whole numbers beyond the int range as they are.
+                return wide;
+            }
             else if ((type == typeof(int) || type == typeof(long) || type == typeof(float) || type == typeof(double)) && TryAsInt(value, out var result2))
             {
-                // A value of another type goes through TryAsInt and is then widened to the target
-                // type. For example, "7" written to a float member becomes 7f.
+                // Any other value goes through TryAsInt and is then widened to the target type.
+                // For example, 3.9f written to a long member becomes 3.
                 if (type == typeof(int))
                 {
                     return result2;

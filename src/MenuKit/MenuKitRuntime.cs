@@ -190,6 +190,8 @@ public sealed class MenuKitRuntime : MonoBehaviour
         _scale = Mathf.Clamp(_scale, 0.75f, 2.6f);
         _themeKey = "";
 
+        // Read before the stack is built: pushing the home page below records it as the last page.
+        string lastPage = Config.LastPage.Value;
         Stack = new MenuPageStack();
         // Records the new top page, but persists it only in Main mode, so navigation inside the
         // quick panel never overwrites the remembered page. It then rebuilds the nav list, because
@@ -210,7 +212,7 @@ public sealed class MenuKitRuntime : MonoBehaviour
         SceneManager.sceneLoaded += OnSceneLoaded;
         ApplyWindowFromConfig();
         // If the stored id is unknown or is "home", the stack stays at just the home page.
-        OpenPageById(Config.LastPage.Value, false);
+        OpenPageById(lastPage, false);
         if (IsOpen) Close(true);
 
         Log.Info("[MenuKit] 已初始化；菜单键 " + MenuKey + "，快速面板 " + QuickKey + "，主题 " + _theme);

@@ -192,7 +192,7 @@ namespace RepoManagerMod.MenuKit
             // Example: radius 12 gives 34; radius 4 would give 18, which is raised to 30; the cap
             // of 160 is reached from radius 75.
             int size = Mathf.Clamp(radius * 2 + 10, 30, 160);
-            string key = "mk_glass_" + size + "_" + ColorKey(body) + ColorKey(top) + ColorKey(bottom) + ColorKey(edge) + ColorKey(edge2);
+            string key = "mk_glass_" + radius + "_" + ColorKey(body) + ColorKey(top) + ColorKey(bottom) + ColorKey(edge) + ColorKey(edge2);
             if (TexCache.TryGetValue(key, out var cached)) return cached;
             var tex = new Texture2D(size, size, TextureFormat.RGBA32, false) { hideFlags = HideFlags.HideAndDontSave, filterMode = FilterMode.Bilinear, wrapMode = TextureWrapMode.Clamp };
             var pixels = new Color[size * size];

@@ -339,7 +339,7 @@ namespace RepoManagerMod.MenuKit
             // right; the label width never goes below zero.
             float trackH = Mathf.Min(r.height, 24f * Scale);
             float trackW = 40f * Scale;
-            Rect track = new Rect(r.x, r.y + (r.height - trackH) / 2f, trackW, 20f * Scale);
+            Rect track = new Rect(r.x, r.y + (r.height - trackH) / 2f, trackW, trackH);
             DrawTrack(track, value);
             if (!string.IsNullOrEmpty(label))
             {

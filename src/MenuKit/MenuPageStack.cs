@@ -74,8 +74,10 @@ namespace RepoManagerMod.MenuKit
 
         public void Replace(MenuKitPage page)
         {
-            // On an empty stack this is a plain Push. Otherwise the page below is never shown, so
-            // swapping one page for another doesn't briefly reveal it.
+            // A null page is ignored, as Push ignores it. On an empty stack this is a plain Push.
+            // Otherwise the page below is never shown, so swapping one page for another doesn't
+            // briefly reveal it.
+            if (page == null) return;
             if (_pages.Count == 0) { Push(page); return; }
             var prev = _pages[_pages.Count - 1];
             Safe(prev.OnHide);

@@ -5,6 +5,7 @@
  * call every frame, so they also reach a local player who appears later. Each state is saved in
  * PluginConfig and read back at construction when RememberToggles is on.
  */
+using System;
 using System.Collections.Generic;
 using RepoManagerMod.Core;
 
@@ -113,7 +114,8 @@ namespace RepoManagerMod.Modules
         private static object HealthComponent(object player)
         {
             ReflectResult result = GameReflector.ProbeInstanceMember(player, "playerHealth", "health", "Health", "healthComponent");
-            return result.Success ? result.Value : null;
+            // A plain number is the health value itself, not a component.
+            return result.Success && !(result.Value is IConvertible) ? result.Value : null;
         }
     }
 }

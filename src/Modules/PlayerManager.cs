@@ -99,11 +99,11 @@ namespace RepoManagerMod.Modules
 
         private static object GetHealthComponent(object raw)
         {
-            // Returns whatever the first matching member holds, or null when none match. Callers
-            // use that value as the target for health writes and use the player object itself when
-            // it is null.
+            // Returns what the first matching member holds, or null when none match or it holds a
+            // plain number (the health value itself). Callers use that value as the target for
+            // health writes and use the player object itself when it is null.
             ReflectResult result = GameReflector.ProbeInstanceMember(raw, "playerHealth", "health", "Health", "healthComponent");
-            if (!result.Success) { return null; }
+            if (!result.Success || result.Value is IConvertible) { return null; }
             return result.Value;
         }
 
@@ -149,9 +149,12 @@ namespace RepoManagerMod.Modules
                 }
             }
             // 兜底：把血量写回最大值。
-            int max = GameBridge.ReadInt(raw, "maxHealth", "MaxHealth", "healthMax");
-            if (max <= 0) { max = 100; }
             object target = GetHealthComponent(raw) ?? raw;
+            // The maximum is read from the player, else from its health component, as the snapshot
+            // reads it.
+            int max = GameBridge.ReadInt(raw, "maxHealth", "MaxHealth", "healthMax");
+            if (max <= 0) { max = GameBridge.ReadInt(target, "maxHealth", "MaxHealth", "healthMax"); }
+            if (max <= 0) { max = 100; }
             ReflectResult set = GameReflector.SetInstanceProp(target, "health", max);
             if (!set.Success) { set = GameReflector.SetInstanceProp(target, "currentHealth", max); }
             if (!set.Success) { set = GameReflector.SetInstanceProp(target, "Health", max); }

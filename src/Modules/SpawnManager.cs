@@ -266,6 +266,8 @@ namespace RepoManagerMod.Modules
             Type spawnerType = GameReflector.FindType(GameBridge.SpawnerTypes);
             object instance = FindSingleton(spawnerType);
             bool any = false;
+            // The spawner method that made the first copy, if one did; the other copies use it too.
+            string spawnMethod = null;
             if (instance != null)
             {
                 string[] spawnCandidates = { "Spawn", "SpawnItem", "SpawnEnemy", "Place" };
@@ -277,6 +279,7 @@ namespace RepoManagerMod.Modules
                     if (spawn.Success)
                     {
                         any = true;
+                        spawnMethod = candidate;
                         break;
                     }
                 }
@@ -296,18 +299,18 @@ namespace RepoManagerMod.Modules
             {
                 return (false, "生成失败：未找到可用生成入口（成员名需本机核对）。");
             }
-            // Copies after the first are always made with Instantiate, even when the first came
-            // from a spawner method, and their results aren't checked. With count 3, that means
-            // one spawn call plus two Instantiate calls.
+            // Copies after the first are made the way the first was: with the same spawner method,
+            // else with Instantiate. The message counts the copies that were really made.
+            int made = 1;
             for (int i = 1; i < count; i++)
             {
                 Type objectType = GameReflector.FindType(new[] { "UnityEngine.Object", "Object" });
-                if (objectType != null)
-                {
-                    GameReflector.InvokeStatic(objectType, "Instantiate", element, position, Quaternion.identity);
-                }
+                ReflectResult copy = spawnMethod != null
+                    ? GameReflector.InvokeInstance(instance, spawnMethod, element, position)
+                    : GameReflector.InvokeStatic(objectType, "Instantiate", element, position, Quaternion.identity);
+                if (copy.Success) { made++; }
             }
-            return (true, $"已生成 {count} 个 {entry.DisplayName}。");
+            return (true, $"已生成 {made} 个 {entry.DisplayName}。");
         }
 
         private void StoreRaw(SpawnEntry entry, object element)

@@ -37,9 +37,10 @@ internal sealed class SettingsTab
         _hotkeyInput = ki;
         if (GUI.Button(new Rect(area.x + 284, y, 90, 28), "应用"))
         {
-            // Case-insensitive enum name parse; numeric text that names no key is refused too, and
-            // a failed parse leaves the config unchanged and shows an error instead.
-            if (Enum.TryParse<KeyCode>(ki, true, out var key) && Enum.IsDefined(typeof(KeyCode), key))
+            // Case-insensitive enum name parse; numeric text that names no key and a comma list of
+            // names (which the parse would merge into one value) are refused too, and a failed
+            // parse leaves the config unchanged and shows an error instead.
+            if (!ki.Contains(',') && Enum.TryParse<KeyCode>(ki, true, out var key) && Enum.IsDefined(typeof(KeyCode), key))
             {
                 config.PanelHotkey.Value = key;
                 state.Notify($"面板热键已设为 {key}", true);

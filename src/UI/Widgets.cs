@@ -24,13 +24,13 @@ internal static class Widgets
 	private static readonly Dictionary<string, GUIStyle> _styleCache = new Dictionary<string, GUIStyle>();
 
 	/// <summary>
-	/// Returns a rich-text, non-wrapping label style keyed by size, color channels rounded to two
-	/// decimals, anchor and font style, so repeated calls with size 14, white, centred and bold
-	/// always get back the same instance.
+	/// Returns a rich-text, non-wrapping label style keyed by size, color channels (alpha
+	/// included) rounded to two decimals, anchor and font style, so repeated calls with size 14,
+	/// white, centred and bold always get back the same instance.
 	/// </summary>
 	public static GUIStyle Label(int size, Color color, TextAnchor anchor = TextAnchor.MiddleLeft, FontStyle style = FontStyle.Normal)
 	{
-		string text = $"lbl_{size}_{color.r:f2}_{color.g:f2}_{color.b:f2}_{(int)anchor}_{style}";
+		string text = $"lbl_{size}_{color.r:f2}_{color.g:f2}_{color.b:f2}_{color.a:f2}_{(int)anchor}_{style}";
 		if (_styleCache.TryGetValue(text, out var value))
 		{
 			return value;
