@@ -5,7 +5,6 @@
  * call every frame, so they also reach a local player who appears later. Each state is saved in
  * PluginConfig and read back at construction when RememberToggles is on.
  */
-using System;
 using System.Collections.Generic;
 using RepoManagerMod.Core;
 
@@ -87,7 +86,7 @@ namespace RepoManagerMod.Modules
             if (_godMode) { WriteInvulnerable(local, true); }
             if (_lockHealth)
             {
-                object target = HealthComponent(local) ?? local;
+                object target = PlayerManager.GetHealthComponent(local) ?? local;
                 int max = GameBridge.ReadInt(target, "maxHealth", "MaxHealth", "healthMax");
                 if (max > 0 && !GameReflector.SetInstanceProp(target, "health", max).Success)
                 {
@@ -100,7 +99,7 @@ namespace RepoManagerMod.Modules
         private static bool WriteInvulnerable(object player, bool on)
         {
             bool hit = false;
-            foreach (object target in new[] { player, HealthComponent(player) })
+            foreach (object target in new[] { player, PlayerManager.GetHealthComponent(player) })
             {
                 if (target == null) { continue; }
                 foreach (string member in InvulnerableMembers)
@@ -109,13 +108,6 @@ namespace RepoManagerMod.Modules
                 }
             }
             return hit;
-        }
-
-        private static object HealthComponent(object player)
-        {
-            ReflectResult result = GameReflector.ProbeInstanceMember(player, "playerHealth", "health", "Health", "healthComponent");
-            // A plain number is the health value itself, not a component.
-            return result.Success && !(result.Value is IConvertible) ? result.Value : null;
         }
     }
 }

@@ -97,7 +97,7 @@ namespace RepoManagerMod.Modules
             return "?";
         }
 
-        private static object GetHealthComponent(object raw)
+        internal static object GetHealthComponent(object raw)
         {
             // Returns what the first matching member holds, or null when none match or it holds a
             // plain number (the health value itself). Callers use that value as the target for
