@@ -52,14 +52,13 @@ namespace RepoManagerMod.Core
             {
                 return null;
             }
-            string[] array = candidates;
-            foreach (string text in array)
+            foreach (string candidate in candidates)
             {
-                if (string.IsNullOrWhiteSpace(text))
+                if (string.IsNullOrWhiteSpace(candidate))
                 {
                     continue;
                 }
-                string key = "T|" + text;
+                string key = "T|" + candidate;
                 // A cached null moves on to the next candidate without rescanning the assemblies.
                 if (TypeCache.TryGetValue(key, out var value))
                 {
@@ -74,14 +73,13 @@ namespace RepoManagerMod.Core
                 {
                     // A dotted name is first tried as a namespace-qualified name in every loaded
                     // assembly.
-                    if (text.Contains('.'))
+                    if (candidate.Contains('.'))
                     {
-                        Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
-                        foreach (Assembly assembly in assemblies)
+                        foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
                         {
                             try
                             {
-                                type = assembly.GetType(text, throwOnError: false);
+                                type = assembly.GetType(candidate, throwOnError: false);
                             }
                             catch
                             {
@@ -97,8 +95,7 @@ namespace RepoManagerMod.Core
                     // whose assembly comes first is returned.
                     if (type == null)
                     {
-                        Assembly[] assemblies2 = AppDomain.CurrentDomain.GetAssemblies();
-                        foreach (Assembly assembly2 in assemblies2)
+                        foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
                         {
                             Type[] types;
                             try
@@ -106,17 +103,17 @@ namespace RepoManagerMod.Core
                                 // GetTypes can throw for an assembly whose dependencies fail to
                                 // load. Such an assembly is skipped as a whole rather than ending
                                 // the search.
-                                types = assembly2.GetTypes();
+                                types = assembly.GetTypes();
                             }
                             catch
                             {
                                 continue;
                             }
-                            foreach (Type type2 in types)
+                            foreach (Type loadedType in types)
                             {
-                                if (type2 != null && type2.Name == text)
+                                if (loadedType != null && loadedType.Name == candidate)
                                 {
-                                    type = type2;
+                                    type = loadedType;
                                     break;
                                 }
                             }
@@ -129,7 +126,7 @@ namespace RepoManagerMod.Core
                 }
                 catch (Exception ex)
                 {
-                    Log.Warn("[反射] 查找类型 “" + text + "” 时异常：" + ex.Message);
+                    Log.Warn("[反射] 查找类型 “" + candidate + "” 时异常：" + ex.Message);
                 }
                 // The result is stored even when it is null, including after the exception path.
                 // The cache is private and nothing in this class removes entries, so that name is
