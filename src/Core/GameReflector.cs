@@ -214,8 +214,8 @@ namespace RepoManagerMod.Core
             // For example, {typeof(int), typeof(string)} becomes "System.Int32,System.String" and
             // a null element becomes "?". An empty array gives "", which is an exact lookup for a
             // parameterless method and is kept apart from null's "*".
-            string text = ((argTypes == null) ? "*" : string.Join(",", Array.ConvertAll(argTypes, (Type t) => t?.FullName ?? "?")));
-            string key = $"M|{(instance ? 'I' : 'S')}|{type.FullName}|{name}|{text}";
+            string signature = ((argTypes == null) ? "*" : string.Join(",", Array.ConvertAll(argTypes, (Type t) => t?.FullName ?? "?")));
+            string key = $"M|{(instance ? 'I' : 'S')}|{type.FullName}|{name}|{signature}";
             if (MethodCache.TryGetValue(key, out var value))
             {
                 return value;
@@ -233,12 +233,11 @@ namespace RepoManagerMod.Core
                     // With overloads, the first method in GetMethods order is taken, whatever its
                     // parameter count. InvokeStatic and InvokeInstance use this path, so their
                     // args must fit whichever overload comes back.
-                    MethodInfo[] methods = type.GetMethods(bindingFlags);
-                    foreach (MethodInfo methodInfo2 in methods)
+                    foreach (MethodInfo candidate in type.GetMethods(bindingFlags))
                     {
-                        if (methodInfo2.Name == name)
+                        if (candidate.Name == name)
                         {
-                            methodInfo = methodInfo2;
+                            methodInfo = candidate;
                             break;
                         }
                     }
