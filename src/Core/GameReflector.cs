@@ -330,9 +330,9 @@ namespace RepoManagerMod.Core
                 {
                     return ReflectResult.Ok(field.GetValue(target));
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    return ReflectResult.Fail("读取字段 " + type.Name + "." + name + " 抛异常", ex2);
+                    return ReflectResult.Fail("读取字段 " + type.Name + "." + name + " 抛异常", ex);
                 }
             }
             return ReflectResult.Fail("未找到实例成员 " + type.Name + "." + name, null);
@@ -374,9 +374,9 @@ namespace RepoManagerMod.Core
                     field.SetValue(target, Coerce(value, field.FieldType));
                     return ReflectResult.Ok(null);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    return ReflectResult.Fail("写入字段 " + type.Name + "." + name + " 抛异常", ex2);
+                    return ReflectResult.Fail("写入字段 " + type.Name + "." + name + " 抛异常", ex);
                 }
             }
             return ReflectResult.Fail("未找到实例成员 " + type.Name + "." + name, null);
