@@ -403,8 +403,7 @@ namespace RepoManagerMod.Core
                 // TargetInvocationException, so unwrapping reports the method's own exception.
                 // Errors raised before the call, such as a wrong argument count, have no inner
                 // exception and are kept as they are.
-                Exception ex2 = ex.InnerException ?? ex;
-                return ReflectResult.Fail("调用静态方法 " + type.Name + "." + name + " 抛异常", ex2);
+                return ReflectResult.Fail("调用静态方法 " + type.Name + "." + name + " 抛异常", ex.InnerException ?? ex);
             }
         }
 
@@ -430,8 +429,7 @@ namespace RepoManagerMod.Core
             }
             catch (Exception ex)
             {
-                Exception ex2 = ex.InnerException ?? ex;
-                return ReflectResult.Fail("调用实例方法 " + type.Name + "." + name + " 抛异常", ex2);
+                return ReflectResult.Fail("调用实例方法 " + type.Name + "." + name + " 抛异常", ex.InnerException ?? ex);
             }
         }
 
