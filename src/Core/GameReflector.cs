@@ -445,21 +445,21 @@ namespace RepoManagerMod.Core
             {
                 return ReflectResult.Fail("目标对象为 null", null);
             }
-            string text = "";
-            foreach (string text2 in memberNames)
+            string lastReason = "";
+            foreach (string memberName in memberNames)
             {
-                if (string.IsNullOrWhiteSpace(text2))
+                if (string.IsNullOrWhiteSpace(memberName))
                 {
                     continue;
                 }
-                ReflectResult reflectResult = TryGetInstanceProp(target, text2);
+                ReflectResult reflectResult = TryGetInstanceProp(target, memberName);
                 if (reflectResult.Success)
                 {
                     return reflectResult;
                 }
-                text = reflectResult.Reason;
+                lastReason = reflectResult.Reason;
             }
-            return ReflectResult.Fail("候选成员均未命中（" + string.Join(" / ", memberNames) + "）；" + text, null);
+            return ReflectResult.Fail("候选成员均未命中（" + string.Join(" / ", memberNames) + "）；" + lastReason, null);
         }
 
         /// <summary>
@@ -472,21 +472,21 @@ namespace RepoManagerMod.Core
             {
                 return ReflectResult.Fail("类型为 null", null);
             }
-            string text = "";
-            foreach (string text2 in memberNames)
+            string lastReason = "";
+            foreach (string memberName in memberNames)
             {
-                if (string.IsNullOrWhiteSpace(text2))
+                if (string.IsNullOrWhiteSpace(memberName))
                 {
                     continue;
                 }
-                ReflectResult reflectResult = TryGetStaticProp(type, text2);
+                ReflectResult reflectResult = TryGetStaticProp(type, memberName);
                 if (reflectResult.Success)
                 {
                     return reflectResult;
                 }
-                text = reflectResult.Reason;
+                lastReason = reflectResult.Reason;
             }
-            return ReflectResult.Fail("候选静态成员均未命中（" + string.Join(" / ", memberNames) + "）；" + text, null);
+            return ReflectResult.Fail("候选静态成员均未命中（" + string.Join(" / ", memberNames) + "）；" + lastReason, null);
         }
 
         /// <summary>
