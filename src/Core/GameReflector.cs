@@ -501,23 +501,23 @@ namespace RepoManagerMod.Core
             {
                 return ReflectResult.Fail("路径为空", null);
             }
-            object obj = root;
+            object current = root;
             for (int i = 0; i < path.Length; i++)
             {
                 // A null root fails at level 0, and a null intermediate value fails at the level
                 // that would have read from it.
-                if (obj == null)
+                if (current == null)
                 {
                     return ReflectResult.Fail($"路径第 {i} 级 “{path[i]}” 之前对象已为 null", null);
                 }
-                ReflectResult reflectResult = TryGetInstanceProp(obj, path[i]);
+                ReflectResult reflectResult = TryGetInstanceProp(current, path[i]);
                 if (!reflectResult.Success)
                 {
                     return ReflectResult.Fail($"路径第 {i} 级 “{path[i]}” 未命中：{reflectResult.Reason}", null);
                 }
-                obj = reflectResult.Value;
+                current = reflectResult.Value;
             }
-            return ReflectResult.Ok(obj);
+            return ReflectResult.Ok(current);
         }
 
         /// <summary>
