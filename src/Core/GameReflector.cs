@@ -555,33 +555,29 @@ namespace RepoManagerMod.Core
             {
                 return false;
             }
-            if (value is bool flag)
+            if (value is bool boolValue)
             {
-                bool flag2 = flag;
-                result = flag2;
+                result = boolValue;
                 return true;
             }
-            if (value is int num)
+            if (value is int intValue)
             {
-                int num2 = num;
-                result = num2 != 0;
+                result = intValue != 0;
                 return true;
             }
-            if (value is long num3)
+            if (value is long longValue)
             {
-                long num4 = num3;
-                result = num4 != 0;
+                result = longValue != 0;
                 return true;
             }
-            if (value is float num5)
+            if (value is float floatValue)
             {
-                float num6 = num5;
-                result = num6 != 0f;
+                result = floatValue != 0f;
                 return true;
             }
-            if (bool.TryParse(value.ToString(), out var result2))
+            if (bool.TryParse(value.ToString(), out var parsed))
             {
-                result = result2;
+                result = parsed;
                 return true;
             }
             return false;
