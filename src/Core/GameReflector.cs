@@ -594,33 +594,29 @@ namespace RepoManagerMod.Core
             {
                 return false;
             }
-            if (value is int num)
+            if (value is int intValue)
             {
-                int num2 = num;
-                result = num2;
+                result = intValue;
                 return true;
             }
-            if (value is long num3)
+            if (value is long longValue)
             {
-                long num4 = num3;
-                result = (int)num4;
+                result = (int)longValue;
                 return true;
             }
-            if (value is float num5)
+            if (value is float floatValue)
             {
-                float num6 = num5;
-                result = (int)num6;
+                result = (int)floatValue;
                 return true;
             }
-            if (value is double num7)
+            if (value is double doubleValue)
             {
-                double num8 = num7;
-                result = (int)num8;
+                result = (int)doubleValue;
                 return true;
             }
-            if (int.TryParse(value.ToString(), out var result2))
+            if (int.TryParse(value.ToString(), out var parsed))
             {
-                result = result2;
+                result = parsed;
                 return true;
             }
             return false;
