@@ -670,23 +670,23 @@ namespace RepoManagerMod.Core
                 // A long member takes whole numbers beyond the int range as they are.
                 return wide;
             }
-            else if ((type == typeof(int) || type == typeof(long) || type == typeof(float) || type == typeof(double)) && TryAsInt(value, out var result2))
+            else if ((type == typeof(int) || type == typeof(long) || type == typeof(float) || type == typeof(double)) && TryAsInt(value, out var whole))
             {
                 // Any other value goes through TryAsInt and is then widened to the target type.
                 // For example, 3.9f written to a long member becomes 3.
                 if (type == typeof(int))
                 {
-                    return result2;
+                    return whole;
                 }
                 if (type == typeof(long))
                 {
-                    return (long)result2;
+                    return (long)whole;
                 }
                 if (type == typeof(float))
                 {
-                    return (float)result2;
+                    return (float)whole;
                 }
-                return (double)result2;
+                return (double)whole;
             }
             return value;
         }
