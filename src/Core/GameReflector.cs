@@ -38,7 +38,7 @@ namespace RepoManagerMod.Core
         /// </summary>
         private static readonly Dictionary<string, MethodInfo> MethodCache = new Dictionary<string, MethodInfo>();
 
-        private const BindingFlags AllPublic = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        private const BindingFlags AllMembers = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
         /// <summary>
         /// Tries the candidates in order and returns the first one that resolves. For example,
