@@ -33,19 +33,19 @@ namespace RepoManagerMod.Core
         public bool ConsumeToggleKey()
         {
             PollConfig();
-            Keyboard current = Keyboard.current;
-            if (current == null)
+            Keyboard keyboard = Keyboard.current;
+            if (keyboard == null)
             {
                 return false;
             }
             // The KeyCode is mapped to an Input System Key by enum name, ignoring case. For
             // example, KeyCode.F1 maps to Key.F1, and a name with no matching Key makes the method
             // return false.
-            if (!System.Enum.TryParse<Key>(_cachedKey.ToString(), ignoreCase: true, out var result) || result == Key.None)
+            if (!System.Enum.TryParse<Key>(_cachedKey.ToString(), ignoreCase: true, out var key) || key == Key.None)
             {
                 return false;
             }
-            return current[result].wasPressedThisFrame;
+            return keyboard[key].wasPressedThisFrame;
         }
     }
 }
