@@ -680,16 +680,16 @@ namespace RepoManagerMod.Core
                 var net = GameReflector.FindType("Photon.Pun.PhotonNetwork", "PhotonNetwork");
                 if (net == null) return;
 
-                var get = GameReflector.ProbeStaticMember(net, "CurrentRoom", "Room");
+                var current = GameReflector.ProbeStaticMember(net, "CurrentRoom", "Room");
                 // No current room is reported as not in a room, with all flags false and counts
                 // zero.
-                if (!get.Success || get.Value == null)
+                if (!current.Success || current.Value == null)
                 {
                     RoomText = "未在房间中";
                     return;
                 }
 
-                var room = get.Value;
+                var room = current.Value;
                 // Each member is tried under both capitalizations, since the probe accepts several
                 // names.
                 RoomIsPublic = ReadBoolMember(room, "IsVisible", "isVisible");
