@@ -38,7 +38,7 @@ namespace RepoManagerMod.Core
         /// </summary>
         private static readonly Dictionary<string, MethodInfo> MethodCache = new Dictionary<string, MethodInfo>();
 
-        private const BindingFlags AllPublic = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        private const BindingFlags AllMembers = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
         /// <summary>
         /// Tries the candidates in order and returns the first one that resolves. For example,
@@ -52,14 +52,13 @@ namespace RepoManagerMod.Core
             {
                 return null;
             }
-            string[] array = candidates;
-            foreach (string text in array)
+            foreach (string candidate in candidates)
             {
-                if (string.IsNullOrWhiteSpace(text))
+                if (string.IsNullOrWhiteSpace(candidate))
                 {
                     continue;
                 }
-                string key = "T|" + text;
+                string key = "T|" + candidate;
                 // A cached null moves on to the next candidate without rescanning the assemblies.
                 if (TypeCache.TryGetValue(key, out var value))
                 {
@@ -74,14 +73,13 @@ namespace RepoManagerMod.Core
                 {
                     // A dotted name is first tried as a namespace-qualified name in every loaded
                     // assembly.
-                    if (text.Contains('.'))
+                    if (candidate.Contains('.'))
                     {
-                        Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
-                        foreach (Assembly assembly in assemblies)
+                        foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
                         {
                             try
                             {
-                                type = assembly.GetType(text, throwOnError: false);
+                                type = assembly.GetType(candidate, throwOnError: false);
                             }
                             catch
                             {
@@ -97,8 +95,7 @@ namespace RepoManagerMod.Core
                     // whose assembly comes first is returned.
                     if (type == null)
                     {
-                        Assembly[] assemblies2 = AppDomain.CurrentDomain.GetAssemblies();
-                        foreach (Assembly assembly2 in assemblies2)
+                        foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
                         {
                             Type[] types;
                             try
@@ -106,17 +103,17 @@ namespace RepoManagerMod.Core
                                 // GetTypes can throw for an assembly whose dependencies fail to
                                 // load. Such an assembly is skipped as a whole rather than ending
                                 // the search.
-                                types = assembly2.GetTypes();
+                                types = assembly.GetTypes();
                             }
                             catch
                             {
                                 continue;
                             }
-                            foreach (Type type2 in types)
+                            foreach (Type loadedType in types)
                             {
-                                if (type2 != null && type2.Name == text)
+                                if (loadedType != null && loadedType.Name == candidate)
                                 {
-                                    type = type2;
+                                    type = loadedType;
                                     break;
                                 }
                             }
@@ -129,7 +126,7 @@ namespace RepoManagerMod.Core
                 }
                 catch (Exception ex)
                 {
-                    Log.Warn("[反射] 查找类型 “" + text + "” 时异常：" + ex.Message);
+                    Log.Warn("[反射] 查找类型 “" + candidate + "” 时异常：" + ex.Message);
                 }
                 // The result is stored even when it is null, including after the exception path.
                 // The cache is private and nothing in this class removes entries, so that name is
@@ -217,8 +214,8 @@ namespace RepoManagerMod.Core
             // For example, {typeof(int), typeof(string)} becomes "System.Int32,System.String" and
             // a null element becomes "?". An empty array gives "", which is an exact lookup for a
             // parameterless method and is kept apart from null's "*".
-            string text = ((argTypes == null) ? "*" : string.Join(",", Array.ConvertAll(argTypes, (Type t) => t?.FullName ?? "?")));
-            string key = $"M|{(instance ? 'I' : 'S')}|{type.FullName}|{name}|{text}";
+            string signature = ((argTypes == null) ? "*" : string.Join(",", Array.ConvertAll(argTypes, (Type t) => t?.FullName ?? "?")));
+            string key = $"M|{(instance ? 'I' : 'S')}|{type.FullName}|{name}|{signature}";
             if (MethodCache.TryGetValue(key, out var value))
             {
                 return value;
@@ -236,12 +233,11 @@ namespace RepoManagerMod.Core
                     // With overloads, the first method in GetMethods order is taken, whatever its
                     // parameter count. InvokeStatic and InvokeInstance use this path, so their
                     // args must fit whichever overload comes back.
-                    MethodInfo[] methods = type.GetMethods(bindingFlags);
-                    foreach (MethodInfo methodInfo2 in methods)
+                    foreach (MethodInfo candidate in type.GetMethods(bindingFlags))
                     {
-                        if (methodInfo2.Name == name)
+                        if (candidate.Name == name)
                         {
-                            methodInfo = methodInfo2;
+                            methodInfo = candidate;
                             break;
                         }
                     }
@@ -334,9 +330,9 @@ namespace RepoManagerMod.Core
                 {
                     return ReflectResult.Ok(field.GetValue(target));
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    return ReflectResult.Fail("读取字段 " + type.Name + "." + name + " 抛异常", ex2);
+                    return ReflectResult.Fail("读取字段 " + type.Name + "." + name + " 抛异常", ex);
                 }
             }
             return ReflectResult.Fail("未找到实例成员 " + type.Name + "." + name, null);
@@ -378,9 +374,9 @@ namespace RepoManagerMod.Core
                     field.SetValue(target, Coerce(value, field.FieldType));
                     return ReflectResult.Ok(null);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    return ReflectResult.Fail("写入字段 " + type.Name + "." + name + " 抛异常", ex2);
+                    return ReflectResult.Fail("写入字段 " + type.Name + "." + name + " 抛异常", ex);
                 }
             }
             return ReflectResult.Fail("未找到实例成员 " + type.Name + "." + name, null);
@@ -407,8 +403,7 @@ namespace RepoManagerMod.Core
                 // TargetInvocationException, so unwrapping reports the method's own exception.
                 // Errors raised before the call, such as a wrong argument count, have no inner
                 // exception and are kept as they are.
-                Exception ex2 = ex.InnerException ?? ex;
-                return ReflectResult.Fail("调用静态方法 " + type.Name + "." + name + " 抛异常", ex2);
+                return ReflectResult.Fail("调用静态方法 " + type.Name + "." + name + " 抛异常", ex.InnerException ?? ex);
             }
         }
 
@@ -434,8 +429,7 @@ namespace RepoManagerMod.Core
             }
             catch (Exception ex)
             {
-                Exception ex2 = ex.InnerException ?? ex;
-                return ReflectResult.Fail("调用实例方法 " + type.Name + "." + name + " 抛异常", ex2);
+                return ReflectResult.Fail("调用实例方法 " + type.Name + "." + name + " 抛异常", ex.InnerException ?? ex);
             }
         }
 
@@ -451,21 +445,21 @@ namespace RepoManagerMod.Core
             {
                 return ReflectResult.Fail("目标对象为 null", null);
             }
-            string text = "";
-            foreach (string text2 in memberNames)
+            string lastReason = "";
+            foreach (string memberName in memberNames)
             {
-                if (string.IsNullOrWhiteSpace(text2))
+                if (string.IsNullOrWhiteSpace(memberName))
                 {
                     continue;
                 }
-                ReflectResult reflectResult = TryGetInstanceProp(target, text2);
+                ReflectResult reflectResult = TryGetInstanceProp(target, memberName);
                 if (reflectResult.Success)
                 {
                     return reflectResult;
                 }
-                text = reflectResult.Reason;
+                lastReason = reflectResult.Reason;
             }
-            return ReflectResult.Fail("候选成员均未命中（" + string.Join(" / ", memberNames) + "）；" + text, null);
+            return ReflectResult.Fail("候选成员均未命中（" + string.Join(" / ", memberNames) + "）；" + lastReason, null);
         }
 
         /// <summary>
@@ -478,21 +472,21 @@ namespace RepoManagerMod.Core
             {
                 return ReflectResult.Fail("类型为 null", null);
             }
-            string text = "";
-            foreach (string text2 in memberNames)
+            string lastReason = "";
+            foreach (string memberName in memberNames)
             {
-                if (string.IsNullOrWhiteSpace(text2))
+                if (string.IsNullOrWhiteSpace(memberName))
                 {
                     continue;
                 }
-                ReflectResult reflectResult = TryGetStaticProp(type, text2);
+                ReflectResult reflectResult = TryGetStaticProp(type, memberName);
                 if (reflectResult.Success)
                 {
                     return reflectResult;
                 }
-                text = reflectResult.Reason;
+                lastReason = reflectResult.Reason;
             }
-            return ReflectResult.Fail("候选静态成员均未命中（" + string.Join(" / ", memberNames) + "）；" + text, null);
+            return ReflectResult.Fail("候选静态成员均未命中（" + string.Join(" / ", memberNames) + "）；" + lastReason, null);
         }
 
         /// <summary>
@@ -507,23 +501,23 @@ namespace RepoManagerMod.Core
             {
                 return ReflectResult.Fail("路径为空", null);
             }
-            object obj = root;
+            object current = root;
             for (int i = 0; i < path.Length; i++)
             {
                 // A null root fails at level 0, and a null intermediate value fails at the level
                 // that would have read from it.
-                if (obj == null)
+                if (current == null)
                 {
                     return ReflectResult.Fail($"路径第 {i} 级 “{path[i]}” 之前对象已为 null", null);
                 }
-                ReflectResult reflectResult = TryGetInstanceProp(obj, path[i]);
+                ReflectResult reflectResult = TryGetInstanceProp(current, path[i]);
                 if (!reflectResult.Success)
                 {
                     return ReflectResult.Fail($"路径第 {i} 级 “{path[i]}” 未命中：{reflectResult.Reason}", null);
                 }
-                obj = reflectResult.Value;
+                current = reflectResult.Value;
             }
-            return ReflectResult.Ok(obj);
+            return ReflectResult.Ok(current);
         }
 
         /// <summary>
@@ -561,33 +555,29 @@ namespace RepoManagerMod.Core
             {
                 return false;
             }
-            if (value is bool flag)
+            if (value is bool boolValue)
             {
-                bool flag2 = flag;
-                result = flag2;
+                result = boolValue;
                 return true;
             }
-            if (value is int num)
+            if (value is int intValue)
             {
-                int num2 = num;
-                result = num2 != 0;
+                result = intValue != 0;
                 return true;
             }
-            if (value is long num3)
+            if (value is long longValue)
             {
-                long num4 = num3;
-                result = num4 != 0;
+                result = longValue != 0;
                 return true;
             }
-            if (value is float num5)
+            if (value is float floatValue)
             {
-                float num6 = num5;
-                result = num6 != 0f;
+                result = floatValue != 0f;
                 return true;
             }
-            if (bool.TryParse(value.ToString(), out var result2))
+            if (bool.TryParse(value.ToString(), out var parsed))
             {
-                result = result2;
+                result = parsed;
                 return true;
             }
             return false;
@@ -604,33 +594,29 @@ namespace RepoManagerMod.Core
             {
                 return false;
             }
-            if (value is int num)
+            if (value is int intValue)
             {
-                int num2 = num;
-                result = num2;
+                result = intValue;
                 return true;
             }
-            if (value is long num3)
+            if (value is long longValue)
             {
-                long num4 = num3;
-                result = (int)num4;
+                result = (int)longValue;
                 return true;
             }
-            if (value is float num5)
+            if (value is float floatValue)
             {
-                float num6 = num5;
-                result = (int)num6;
+                result = (int)floatValue;
                 return true;
             }
-            if (value is double num7)
+            if (value is double doubleValue)
             {
-                double num8 = num7;
-                result = (int)num8;
+                result = (int)doubleValue;
                 return true;
             }
-            if (int.TryParse(value.ToString(), out var result2))
+            if (int.TryParse(value.ToString(), out var parsed))
             {
-                result = result2;
+                result = parsed;
                 return true;
             }
             return false;
@@ -684,23 +670,23 @@ namespace RepoManagerMod.Core
                 // A long member takes whole numbers beyond the int range as they are.
                 return wide;
             }
-            else if ((type == typeof(int) || type == typeof(long) || type == typeof(float) || type == typeof(double)) && TryAsInt(value, out var result2))
+            else if ((type == typeof(int) || type == typeof(long) || type == typeof(float) || type == typeof(double)) && TryAsInt(value, out var whole))
             {
                 // Any other value goes through TryAsInt and is then widened to the target type.
                 // For example, 3.9f written to a long member becomes 3.
                 if (type == typeof(int))
                 {
-                    return result2;
+                    return whole;
                 }
                 if (type == typeof(long))
                 {
-                    return (long)result2;
+                    return (long)whole;
                 }
                 if (type == typeof(float))
                 {
-                    return (float)result2;
+                    return (float)whole;
                 }
-                return (double)result2;
+                return (double)whole;
             }
             return value;
         }
