@@ -141,8 +141,8 @@ namespace RepoManagerMod.Modules
             string[] healCandidates = { "Heal", "FullHeal", "RestoreHealth", "Revive" };
             foreach (string candidate in healCandidates)
             {
-                ReflectResult method = GameReflector.InvokeInstance(raw, candidate);
-                if (method.Success)
+                ReflectResult invoked = GameReflector.InvokeInstance(raw, candidate);
+                if (invoked.Success)
                 {
                     Log.Debug($"[玩家] 调用 {candidate} 成功（索引 {index}）。");
                     return (true, "已治疗。");
@@ -178,8 +178,8 @@ namespace RepoManagerMod.Modules
             object target = GetHealthComponent(raw) ?? raw;
             foreach (string candidate in damageCandidates)
             {
-                ReflectResult method = GameReflector.InvokeInstance(target, candidate, amount);
-                if (method.Success) { return (true, $"已造成 {amount} 点伤害。"); }
+                ReflectResult invoked = GameReflector.InvokeInstance(target, candidate, amount);
+                if (invoked.Success) { return (true, $"已造成 {amount} 点伤害。"); }
             }
             // The fallback subtracts and clamps at 0: health 30 with amount 50 writes 0, and
             // health 80 with amount 25 writes 55. Only "health" and "currentHealth" are tried
@@ -200,8 +200,8 @@ namespace RepoManagerMod.Modules
             string[] killCandidates = { "Kill", "Die", "KillPlayer" };
             foreach (string candidate in killCandidates)
             {
-                ReflectResult method = GameReflector.InvokeInstance(raw, candidate);
-                if (method.Success) { return (true, "已击杀。"); }
+                ReflectResult invoked = GameReflector.InvokeInstance(raw, candidate);
+                if (invoked.Success) { return (true, "已击杀。"); }
             }
             // Zero is written to the component when there is one, else to the player object,
             // trying "health" then "currentHealth".
@@ -221,8 +221,8 @@ namespace RepoManagerMod.Modules
             string[] reviveCandidates = { "Revive", "Respawn", "RevivePlayer", "RespawnPlayer" };
             foreach (string candidate in reviveCandidates)
             {
-                ReflectResult method = GameReflector.InvokeInstance(raw, candidate);
-                if (method.Success) { return (true, "已请求复活。"); }
+                ReflectResult invoked = GameReflector.InvokeInstance(raw, candidate);
+                if (invoked.Success) { return (true, "已请求复活。"); }
             }
             // Revive has no direct-write fallback, so it fails whenever no candidate method
             // succeeds.
