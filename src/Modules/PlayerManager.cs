@@ -51,8 +51,7 @@ namespace RepoManagerMod.Modules
             List<PlayerSnapshot> snapshots = new List<PlayerSnapshot>(raws.Count);
             for (int i = 0; i < raws.Count; i++)
             {
-                object raw = raws[i];
-                snapshots.Add(BuildSnapshot(i, raw));
+                snapshots.Add(BuildSnapshot(i, raws[i]));
             }
             _lastSnapshots = snapshots;
             return snapshots;
