@@ -459,7 +459,7 @@ public sealed class LateJoinEnhancements
                                                         "currentLevel", "levelNum", "Level");
             // A static member that reads but does not convert to int falls through to the Instance
             // lookup.
-            if (stat.Success && GameReflector.TryAsInt(stat.Value, out var v1)) return v1;
+            if (stat.Success && GameReflector.TryAsInt(stat.Value, out var staticLevels)) return staticLevels;
 
             // 再试 Instance 单例
             var inst = GameReflector.ProbeStaticMember(runType, "Instance", "instance");
@@ -467,7 +467,7 @@ public sealed class LateJoinEnhancements
             {
                 var m = GameReflector.ProbeInstanceMember(inst.Value, "levelsCompleted", "completedLevels",
                                                           "currentLevel", "levelNum");
-                if (m.Success && GameReflector.TryAsInt(m.Value, out var v2)) return v2;
+                if (m.Success && GameReflector.TryAsInt(m.Value, out var instanceLevels)) return instanceLevels;
             }
         }
         catch (Exception ex) { Log.Debug($"[增强] 层数读取异常：{ex.Message}"); }
