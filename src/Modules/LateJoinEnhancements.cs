@@ -512,14 +512,14 @@ public sealed class LateJoinEnhancements
             }
 
             var inst = GameReflector.ProbeStaticMember(sm, "Instance", "instance");
-            var obj = inst.Success ? inst.Value : null;
-            if (obj is null) return;
+            var manager = inst.Success ? inst.Value : null;
+            if (manager is null) return;
 
             foreach (var call in new[] { "PlaySound", "Play", "PlayOneShot" })
             {
                 // Each candidate method is called with the single argument "join", and the first
                 // success ends the loop.
-                if (GameReflector.InvokeInstance(obj, call, "join").Success) return;
+                if (GameReflector.InvokeInstance(manager, call, "join").Success) return;
             }
 
             // _soundWarned is shared with the missing-manager case, so only one of the two
