@@ -423,15 +423,15 @@ public sealed class LateJoinEnhancements
 
         // The amount is added to the balance WorldManager reads, which takes no player argument.
         // SetMoney is only called after a successful read.
-        var current = _world.ReadMoney(out var cur);
-        if (!current.ok)
+        var readResult = _world.ReadMoney(out var money);
+        if (!readResult.ok)
         {
-            Log.Warn($"[增强] 追赶补偿：读取金钱失败 —— {current.message}");
+            Log.Warn($"[增强] 追赶补偿：读取金钱失败 —— {readResult.message}");
             PushNotice("追赶补偿未生效：读不到金钱", HudNoticeKind.Warn, 5f);
             return;
         }
 
-        var setResult = _world.SetMoney(cur + total);
+        var setResult = _world.SetMoney(money + total);
         if (setResult.ok)
         {
             Log.Info($"[增强] 追赶补偿：{name} 补发 {total}（{layers} 层 × {perLayer} + {baseCoin}）。");
