@@ -563,7 +563,7 @@ public sealed class LateJoinEnhancements
             // The payload is the same text shown locally, and nothing in this class handles the
             // event when it is received.
             var invoked = GameReflector.InvokeStatic(pnType, "RaiseEvent",
-                (byte)173, (object)text, opts!, reliable!);
+                (byte)173, text, opts!, reliable!);
             if (!invoked.Success)
             {
                 Log.Debug($"[播报] RaiseEvent 未成功：{invoked.Reason}");
