@@ -323,8 +323,7 @@ public sealed class LateJoinEnhancements
             // 挑距离最近、不是自己、且还活着的玩家当锚点
             object? anchor = null;
             var bestDist = float.MaxValue;
-            var selfPos = Vector3.zero;
-            var hasSelf = TryGetPosition(g.Player!, out selfPos);
+            var hasSelf = TryGetPosition(g.Player!, out var selfPos);
 
             foreach (var q in _bridge.EnumeratePlayers())
             {
