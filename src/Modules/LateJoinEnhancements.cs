@@ -392,8 +392,7 @@ public sealed class LateJoinEnhancements
 
             // Only the transform's position member is written. If either the probe or the write
             // fails, the result is false and the caller logs it.
-            var r = GameReflector.SetInstanceProp(t.Value, "position", pos);
-            return r.Success;
+            return GameReflector.SetInstanceProp(t.Value, "position", pos).Success;
         }
         catch { return false; }
     }
