@@ -323,8 +323,7 @@ public sealed class LateJoinEnhancements
             // 挑距离最近、不是自己、且还活着的玩家当锚点
             object? anchor = null;
             var bestDist = float.MaxValue;
-            var selfPos = Vector3.zero;
-            var hasSelf = TryGetPosition(g.Player!, out selfPos);
+            var hasSelf = TryGetPosition(g.Player!, out var selfPos);
 
             foreach (var q in _bridge.EnumeratePlayers())
             {
@@ -393,8 +392,7 @@ public sealed class LateJoinEnhancements
 
             // Only the transform's position member is written. If either the probe or the write
             // fails, the result is false and the caller logs it.
-            var r = GameReflector.SetInstanceProp(t.Value, "position", pos);
-            return r.Success;
+            return GameReflector.SetInstanceProp(t.Value, "position", pos).Success;
         }
         catch { return false; }
     }
@@ -423,15 +421,15 @@ public sealed class LateJoinEnhancements
 
         // The amount is added to the balance WorldManager reads, which takes no player argument.
         // SetMoney is only called after a successful read.
-        var current = _world.ReadMoney(out var cur);
-        if (!current.ok)
+        var readResult = _world.ReadMoney(out var money);
+        if (!readResult.ok)
         {
-            Log.Warn($"[增强] 追赶补偿：读取金钱失败 —— {current.message}");
+            Log.Warn($"[增强] 追赶补偿：读取金钱失败 —— {readResult.message}");
             PushNotice("追赶补偿未生效：读不到金钱", HudNoticeKind.Warn, 5f);
             return;
         }
 
-        var setResult = _world.SetMoney(cur + total);
+        var setResult = _world.SetMoney(money + total);
         if (setResult.ok)
         {
             Log.Info($"[增强] 追赶补偿：{name} 补发 {total}（{layers} 层 × {perLayer} + {baseCoin}）。");
@@ -459,7 +457,7 @@ public sealed class LateJoinEnhancements
                                                         "currentLevel", "levelNum", "Level");
             // A static member that reads but does not convert to int falls through to the Instance
             // lookup.
-            if (stat.Success && GameReflector.TryAsInt(stat.Value, out var v1)) return v1;
+            if (stat.Success && GameReflector.TryAsInt(stat.Value, out var staticLevels)) return staticLevels;
 
             // 再试 Instance 单例
             var inst = GameReflector.ProbeStaticMember(runType, "Instance", "instance");
@@ -467,7 +465,7 @@ public sealed class LateJoinEnhancements
             {
                 var m = GameReflector.ProbeInstanceMember(inst.Value, "levelsCompleted", "completedLevels",
                                                           "currentLevel", "levelNum");
-                if (m.Success && GameReflector.TryAsInt(m.Value, out var v2)) return v2;
+                if (m.Success && GameReflector.TryAsInt(m.Value, out var instanceLevels)) return instanceLevels;
             }
         }
         catch (Exception ex) { Log.Debug($"[增强] 层数读取异常：{ex.Message}"); }
@@ -512,14 +510,14 @@ public sealed class LateJoinEnhancements
             }
 
             var inst = GameReflector.ProbeStaticMember(sm, "Instance", "instance");
-            var obj = inst.Success ? inst.Value : null;
-            if (obj is null) return;
+            var manager = inst.Success ? inst.Value : null;
+            if (manager is null) return;
 
             foreach (var call in new[] { "PlaySound", "Play", "PlayOneShot" })
             {
                 // Each candidate method is called with the single argument "join", and the first
                 // success ends the loop.
-                if (GameReflector.InvokeInstance(obj, call, "join").Success) return;
+                if (GameReflector.InvokeInstance(manager, call, "join").Success) return;
             }
 
             // _soundWarned is shared with the missing-manager case, so only one of the two
@@ -563,7 +561,7 @@ public sealed class LateJoinEnhancements
             // The payload is the same text shown locally, and nothing in this class handles the
             // event when it is received.
             var invoked = GameReflector.InvokeStatic(pnType, "RaiseEvent",
-                (byte)173, (object)text, opts!, reliable!);
+                (byte)173, text, opts!, reliable!);
             if (!invoked.Success)
             {
                 Log.Debug($"[播报] RaiseEvent 未成功：{invoked.Reason}");
