@@ -16,16 +16,16 @@ internal sealed class WorldTab
 {
 	public void Draw(WorldManager world, PanelState state, PluginConfig config, PermissionManager permission, Rect area)
 	{
-		bool flag = permission.CanUsePanel;
+		bool allowed = permission.CanUsePanel;
 		float num = area.y;
 		// The content width leaves 16px free on the right; the banner and the shop toggle use it.
-		int num2 = (int)(area.width - 16f);
-		Widgets.FeedbackBanner(new Rect(area.x, num, num2, 28f), state);
+		int width = (int)(area.width - 16f);
+		Widgets.FeedbackBanner(new Rect(area.x, num, width, 28f), state);
 		num += 40f;
 		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "金钱");
 		num += 36f;
 		FeatureStatus moneyStatus = world.MoneyStatus;
-		if (Widgets.ActionButton(new Rect(area.x, num, 110f, 28f), "读取金钱", flag && moneyStatus.Supported))
+		if (Widgets.ActionButton(new Rect(area.x, num, 110f, 28f), "读取金钱", allowed && moneyStatus.Supported))
 		{
 			(bool, string) tuple = world.ReadMoney(out var value);
 			if (tuple.Item1)
@@ -41,7 +41,7 @@ internal sealed class WorldTab
 		state.MoneySlider = Widgets.SliderRow(new Rect(area.x + 124f, num, 240f, 28f), "金钱", state.MoneySlider, 0, 999999, out var moved);
 		if (moved) state.MoneyInput = state.MoneySlider.ToString();
 		state.MoneyInput = GUI.TextField(new Rect(area.x + 380f, num, 110f, 28f), state.MoneyInput);
-		if (Widgets.ActionButton(new Rect(area.x + 500f, num, 110f, 28f), "设定金钱", flag && moneyStatus.Supported, accent: true))
+		if (Widgets.ActionButton(new Rect(area.x + 500f, num, 110f, 28f), "设定金钱", allowed && moneyStatus.Supported, accent: true))
 		{
 			// The typed number wins; if it does not parse, for example "12a", the slider value is
 			// sent instead.
@@ -58,7 +58,7 @@ internal sealed class WorldTab
 		FeatureStatus shopStatus = world.ShopStatus;
 		// Toggle reports a click, not the new value, so the state flag is flipped here before it
 		// is applied.
-		if (Widgets.Toggle(new Rect(area.x, num, num2, 30f), "免费商店", shopStatus.Reason, state.FreeShopOn, flag && shopStatus.Supported, out var changed) && changed)
+		if (Widgets.Toggle(new Rect(area.x, num, width, 30f), "免费商店", shopStatus.Reason, state.FreeShopOn, allowed && shopStatus.Supported, out var changed) && changed)
 		{
 			state.FreeShopOn = !state.FreeShopOn;
 			(bool, string) tuple3 = world.SetFreeShop(state.FreeShopOn);
@@ -69,21 +69,21 @@ internal sealed class WorldTab
 		num += 36f;
 		// The three inputs are copied to locals, passed by ref to SwitchRow, and written back
 		// afterwards.
-		string text = state.LevelIndexInput;
-		string text2 = state.ShopIndexInput;
-		string text3 = state.ArenaIndexInput;
-		SwitchRow(world.LevelStatus, "关卡", ref text, flag, area.x, ref num, world.SwitchLevel, state);
-		SwitchRow(world.ShopStatus, "商店", ref text2, flag, area.x, ref num, world.SwitchShop, state);
-		SwitchRow(world.ArenaStatus, "竞技场", ref text3, flag, area.x, ref num, world.SwitchArena, state);
-		state.LevelIndexInput = text;
-		state.ShopIndexInput = text2;
-		state.ArenaIndexInput = text3;
+		string levelInput = state.LevelIndexInput;
+		string shopInput = state.ShopIndexInput;
+		string arenaInput = state.ArenaIndexInput;
+		SwitchRow(world.LevelStatus, "关卡", ref levelInput, allowed, area.x, ref num, world.SwitchLevel, state);
+		SwitchRow(world.ShopStatus, "商店", ref shopInput, allowed, area.x, ref num, world.SwitchShop, state);
+		SwitchRow(world.ArenaStatus, "竞技场", ref arenaInput, allowed, area.x, ref num, world.SwitchArena, state);
+		state.LevelIndexInput = levelInput;
+		state.ShopIndexInput = shopInput;
+		state.ArenaIndexInput = arenaInput;
 		num += 14f;
 		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "层数进度");
 		num += 36f;
 		GUI.Label(new Rect(area.x, num, 120f, 26f), "已完成层数", Widgets.Label(14, Theme.TextSecondary));
 		state.LayerInput = GUI.TextField(new Rect(area.x + 120f, num, 90f, 26f), state.LayerInput);
-		if (Widgets.ActionButton(new Rect(area.x + 220f, num, 110f, 26f), "设置", flag, accent: true))
+		if (Widgets.ActionButton(new Rect(area.x + 220f, num, 110f, 26f), "设置", allowed, accent: true))
 		{
 			// A failed parse leaves 0, so empty or invalid input sets zero layers; this button
 			// checks only the permission.
@@ -95,7 +95,7 @@ internal sealed class WorldTab
 		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "撤离");
 		num += 36f;
 		Rect r = new Rect(area.x, num, 160f, 30f);
-		if (Widgets.ActionButton(r, "激活下一撤离点", flag && world.ExtractionStatus.Supported))
+		if (Widgets.ActionButton(r, "激活下一撤离点", allowed && world.ExtractionStatus.Supported))
 		{
 			(bool, string) tuple5 = world.ActivateNextExtraction();
 			state.Notify(tuple5.Item2, tuple5.Item1);
@@ -103,13 +103,13 @@ internal sealed class WorldTab
 		// The extraction and map buttons share one rect, which moves 170px to the right for each
 		// button.
 		r.x += 170f;
-		if (Widgets.ActionButton(r, "直接完成撤离", flag && world.ExtractionStatus.Supported, accent: true))
+		if (Widgets.ActionButton(r, "直接完成撤离", allowed && world.ExtractionStatus.Supported, accent: true))
 		{
 			(bool, string) tuple6 = world.CompleteExtraction();
 			state.Notify(tuple6.Item2, tuple6.Item1);
 		}
 		r.x += 170f;
-		if (Widgets.ActionButton(r, "揭示地图", flag && world.MapStatus.Supported))
+		if (Widgets.ActionButton(r, "揭示地图", allowed && world.MapStatus.Supported))
 		{
 			(bool, string) tuple7 = world.RevealMap();
 			state.Notify(tuple7.Item2, tuple7.Item1);
