@@ -27,15 +27,15 @@ internal sealed class WorldTab
 		FeatureStatus moneyStatus = world.MoneyStatus;
 		if (Widgets.ActionButton(new Rect(area.x, num, 110f, 28f), "读取金钱", allowed && moneyStatus.Supported))
 		{
-			(bool, string) tuple = world.ReadMoney(out var value);
-			if (tuple.Item1)
+			var (ok, message) = world.ReadMoney(out var value);
+			if (ok)
 			{
 				// A successful read updates both the slider and the text box; on failure only the
 				// message is shown.
 				state.MoneySlider = value;
 				state.MoneyInput = value.ToString();
 			}
-			state.Notify(tuple.Item2, tuple.Item1);
+			state.Notify(message, ok);
 		}
 		// Moving the slider writes its value into the text box, which 设定金钱 sends.
 		state.MoneySlider = Widgets.SliderRow(new Rect(area.x + 124f, num, 240f, 28f), "金钱", state.MoneySlider, 0, 999999, out var moved);
@@ -45,12 +45,12 @@ internal sealed class WorldTab
 		{
 			// The typed number wins; if it does not parse, for example "12a", the slider value is
 			// sent instead.
-			if (!int.TryParse(state.MoneyInput, out var value2))
+			if (!int.TryParse(state.MoneyInput, out var amount))
 			{
-				value2 = state.MoneySlider;
+				amount = state.MoneySlider;
 			}
-			(bool, string) tuple2 = world.SetMoney(value2);
-			state.Notify(tuple2.Item2, tuple2.Item1);
+			var (ok, message) = world.SetMoney(amount);
+			state.Notify(message, ok);
 		}
 		num += 44f;
 		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "商店");
@@ -61,8 +61,8 @@ internal sealed class WorldTab
 		if (Widgets.Toggle(new Rect(area.x, num, width, 30f), "免费商店", shopStatus.Reason, state.FreeShopOn, allowed && shopStatus.Supported, out var changed) && changed)
 		{
 			state.FreeShopOn = !state.FreeShopOn;
-			(bool, string) tuple3 = world.SetFreeShop(state.FreeShopOn);
-			state.Notify(tuple3.Item2, tuple3.Item1);
+			var (ok, message) = world.SetFreeShop(state.FreeShopOn);
+			state.Notify(message, ok);
 		}
 		num += 44f;
 		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "切换场景（输入索引）");
@@ -87,9 +87,9 @@ internal sealed class WorldTab
 		{
 			// A failed parse leaves 0, so empty or invalid input sets zero layers; this button
 			// checks only the permission.
-			int.TryParse(state.LayerInput, out var value3);
-			(bool, string) tuple4 = world.SetCompletedLayers(value3);
-			state.Notify(tuple4.Item2, tuple4.Item1);
+			int.TryParse(state.LayerInput, out var layers);
+			var (ok, message) = world.SetCompletedLayers(layers);
+			state.Notify(message, ok);
 		}
 		num += 44f;
 		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "撤离");
@@ -97,22 +97,22 @@ internal sealed class WorldTab
 		Rect r = new Rect(area.x, num, 160f, 30f);
 		if (Widgets.ActionButton(r, "激活下一撤离点", allowed && world.ExtractionStatus.Supported))
 		{
-			(bool, string) tuple5 = world.ActivateNextExtraction();
-			state.Notify(tuple5.Item2, tuple5.Item1);
+			var (ok, message) = world.ActivateNextExtraction();
+			state.Notify(message, ok);
 		}
 		// The extraction and map buttons share one rect, which moves 170px to the right for each
 		// button.
 		r.x += 170f;
 		if (Widgets.ActionButton(r, "直接完成撤离", allowed && world.ExtractionStatus.Supported, accent: true))
 		{
-			(bool, string) tuple6 = world.CompleteExtraction();
-			state.Notify(tuple6.Item2, tuple6.Item1);
+			var (ok, message) = world.CompleteExtraction();
+			state.Notify(message, ok);
 		}
 		r.x += 170f;
 		if (Widgets.ActionButton(r, "揭示地图", allowed && world.MapStatus.Supported))
 		{
-			(bool, string) tuple7 = world.RevealMap();
-			state.Notify(tuple7.Item2, tuple7.Item1);
+			var (ok, message) = world.RevealMap();
+			state.Notify(message, ok);
 		}
 	}
 
@@ -128,8 +128,8 @@ internal sealed class WorldTab
 		if (Widgets.ActionButton(new Rect(x + 196f, y, 110f, 26f), "切换", allowed && status.Supported))
 		{
 			int.TryParse(input, out var value);
-			(bool, string) tuple = apply(value);
-			state.Notify(tuple.Item2, tuple.Item1);
+			var (ok, message) = apply(value);
+			state.Notify(message, ok);
 		}
 		if (!status.Supported)
 		{
