@@ -30,14 +30,14 @@ internal static class Widgets
 	/// </summary>
 	public static GUIStyle Label(int size, Color color, TextAnchor anchor = TextAnchor.MiddleLeft, FontStyle style = FontStyle.Normal)
 	{
-		string text = $"lbl_{size}_{color.r:f2}_{color.g:f2}_{color.b:f2}_{color.a:f2}_{(int)anchor}_{style}";
-		if (_styleCache.TryGetValue(text, out var value))
+		string key = $"lbl_{size}_{color.r:f2}_{color.g:f2}_{color.b:f2}_{color.a:f2}_{(int)anchor}_{style}";
+		if (_styleCache.TryGetValue(key, out var value))
 		{
 			return value;
 		}
 		// Copies GUI.skin.label, which Unity only provides during OnGUI, so the first call for any
 		// key has to happen inside a GUI pass.
-		GUIStyle gUIStyle = new GUIStyle(GUI.skin.label)
+		GUIStyle labelStyle = new GUIStyle(GUI.skin.label)
 		{
 			fontSize = size,
 			normal = 
@@ -49,8 +49,8 @@ internal static class Widgets
 			richText = true,
 			wordWrap = false
 		};
-		_styleCache[text] = gUIStyle;
-		return gUIStyle;
+		_styleCache[key] = labelStyle;
+		return labelStyle;
 	}
 
 	/// <summary>
@@ -63,7 +63,7 @@ internal static class Widgets
 		{
 			return value;
 		}
-		GUIStyle gUIStyle = new GUIStyle(GUI.skin.label)
+		GUIStyle wrapStyle = new GUIStyle(GUI.skin.label)
 		{
 			fontSize = size,
 			normal = 
@@ -74,8 +74,8 @@ internal static class Widgets
 			richText = true,
 			wordWrap = true
 		};
-		_styleCache[key] = gUIStyle;
-		return gUIStyle;
+		_styleCache[key] = wrapStyle;
+		return wrapStyle;
 	}
 
 	/// <summary>在给定区域内绘制导航按钮并返回是否被点击。</summary>
@@ -257,17 +257,17 @@ internal static class Widgets
 	/// </summary>
 	private static GUIStyle InputStyle(Color color)
 	{
-		string text = $"in_{color.r:f2}_{color.g:f2}_{color.b:f2}";
-		if (_inputStyles.TryGetValue(text, out var value))
+		string key = $"in_{color.r:f2}_{color.g:f2}_{color.b:f2}";
+		if (_inputStyles.TryGetValue(key, out var value))
 		{
 			return value;
 		}
-		GUIStyle gUIStyle = new GUIStyle(Label(14, color))
+		GUIStyle inputStyle = new GUIStyle(Label(14, color))
 		{
 			padding = new RectOffset(10, 8, 0, 0)
 		};
-		_inputStyles[text] = gUIStyle;
-		return gUIStyle;
+		_inputStyles[key] = inputStyle;
+		return inputStyle;
 	}
 
 	private static readonly Dictionary<string, GUIStyle> _inputStyles = new Dictionary<string, GUIStyle>();
