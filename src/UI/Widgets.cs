@@ -84,7 +84,7 @@ internal static class Widgets
 		// The invisible button is created first and spans the whole rect; the textures drawn after
 		// it are only visuals and take no input.
 		bool result = GUI.Button(r, GUIContent.none, GUIStyle.none);
-		bool flag = r.Contains(Event.current.mousePosition);
+		bool hovered = r.Contains(Event.current.mousePosition);
 		Color color = (selected ? Theme.Accent : Theme.GlassFillAlt);
 		if (selected)
 		{
@@ -92,13 +92,13 @@ internal static class Widgets
 			// the fill covers its centre.
 			GUI.DrawTexture(new Rect(r.x - 3f, r.y - 3f, r.width + 6f, r.height + 6f), Theme.RoundedRect(8f, Theme.AccentSoft), ScaleMode.StretchToFill, alphaBlend: true);
 		}
-		else if (flag)
+		else if (hovered)
 		{
 			GUI.DrawTexture(r, Theme.RoundedRect(8f, Theme.RowHover), ScaleMode.StretchToFill, alphaBlend: true);
 		}
 		GUI.DrawTexture(r, Theme.RoundedRect(8f, color), ScaleMode.StretchToFill, alphaBlend: true);
 		Theme.DrawGradientBorder(r, 8f);
-		Color textColor = (selected ? Color.white : (flag ? Theme.TextPrimary : Theme.TextSecondary));
+		Color textColor = (selected ? Color.white : (hovered ? Theme.TextPrimary : Theme.TextSecondary));
 		GUI.Label(r, label, Label(15, textColor, TextAnchor.MiddleCenter, selected ? FontStyle.Bold : FontStyle.Normal));
 		return result;
 	}
@@ -116,13 +116,13 @@ internal static class Widgets
 			GUI.Label(r, label, Label(14, Theme.TextDisabled, TextAnchor.MiddleCenter));
 			return false;
 		}
-		bool flag = r.Contains(Event.current.mousePosition);
+		bool hovered = r.Contains(Event.current.mousePosition);
 		bool result = GUI.Button(r, GUIContent.none, GUIStyle.none);
-		Color color = (accent ? Theme.Accent : (flag ? Theme.RowHover : Theme.GlassFillAlt));
+		Color color = (accent ? Theme.Accent : (hovered ? Theme.RowHover : Theme.GlassFillAlt));
 		GUI.DrawTexture(r, Theme.RoundedRect(8f, color), ScaleMode.StretchToFill, alphaBlend: true);
-		Color color2 = (flag || accent ? Theme.Accent : Theme.CardStroke);
-		DrawStroke(r, color2);
-		Color textColor = (accent ? Color.white : (flag ? Theme.TextPrimary : Theme.TextSecondary));
+		Color strokeColor = (hovered || accent ? Theme.Accent : Theme.CardStroke);
+		DrawStroke(r, strokeColor);
+		Color textColor = (accent ? Color.white : (hovered ? Theme.TextPrimary : Theme.TextSecondary));
 		GUI.Label(r, label, Label(14, textColor, TextAnchor.MiddleCenter, accent ? FontStyle.Bold : FontStyle.Normal));
 		return result;
 	}
@@ -190,17 +190,17 @@ internal static class Widgets
 		GUI.DrawTexture(rect, Theme.RoundedRect(6f, Theme.ToggleOff), ScaleMode.StretchToFill, alphaBlend: true);
 		// Fill fraction; a range with max<=min is drawn as an empty track. Example: 250000 in
 		// 0..999999 fills about a quarter.
-		float num = ((max <= min) ? 0f : Mathf.InverseLerp(min, max, value));
-		GUI.DrawTexture(new Rect(rect.x, rect.y, rect.width * num, rect.height), Theme.RoundedRect(6f, Theme.Accent), ScaleMode.StretchToFill, alphaBlend: true);
+		float fill = ((max <= min) ? 0f : Mathf.InverseLerp(min, max, value));
+		GUI.DrawTexture(new Rect(rect.x, rect.y, rect.width * fill, rect.height), Theme.RoundedRect(6f, Theme.Accent), ScaleMode.StretchToFill, alphaBlend: true);
 		// The 18px knob is centred on the end of the fill.
-		GUI.DrawTexture(new Rect(rect.x + rect.width * num - 9f, rect.y - 5f, 18f, 22f), Theme.RoundedRect(9f, Color.white), ScaleMode.StretchToFill, alphaBlend: true);
+		GUI.DrawTexture(new Rect(rect.x + rect.width * fill - 9f, rect.y - 5f, 18f, 22f), Theme.RoundedRect(9f, Color.white), ScaleMode.StretchToFill, alphaBlend: true);
 		// An unstyled HorizontalSlider over the track does the dragging; its float result is
 		// rounded, and changed is set only when the rounded integer differs from the input.
-		int num2 = Mathf.RoundToInt(GUI.HorizontalSlider(rect, value, min, max, GUIStyle.none, GUIStyle.none));
-		if (num2 != value)
+		int sliderValue = Mathf.RoundToInt(GUI.HorizontalSlider(rect, value, min, max, GUIStyle.none, GUIStyle.none));
+		if (sliderValue != value)
 		{
 			changed = true;
-			value = num2;
+			value = sliderValue;
 		}
 		return value;
 	}
@@ -281,25 +281,25 @@ internal static class Widgets
 		GUI.DrawTexture(rect, Theme.RoundedRect(8f, Theme.InputBg), ScaleMode.StretchToFill, alphaBlend: true);
 		DrawStroke(rect, Theme.CardStroke);
 		GUIStyle style = InputStyle(enabled ? Theme.TextPrimary : Theme.TextDisabled);
-		string text2 = text ?? "";
+		string shown = text ?? "";
 		// Text longer than maxLength is cut before display, so an over-long value comes back
 		// truncated even if the user types nothing.
-		if (text2.Length > maxLength)
+		if (shown.Length > maxLength)
 		{
-			text2 = text2.Substring(0, maxLength);
+			shown = shown.Substring(0, maxLength);
 		}
 		// When disabled, no TextField is created; the text is only drawn as a label and returned
 		// as given, apart from truncation.
-		string text3 = (enabled ? GUI.TextField(rect, text2, style) : text2);
+		string result = (enabled ? GUI.TextField(rect, shown, style) : shown);
 		if (!enabled)
 		{
-			GUI.Label(rect, text2, style);
+			GUI.Label(rect, shown, style);
 		}
 		if (!string.IsNullOrEmpty(suffix))
 		{
 			GUI.Label(new Rect(r.xMax - 24f, r.y, 22f, r.height), suffix, Label(13, Theme.TextDisabled, TextAnchor.MiddleRight));
 		}
-		return text3;
+		return result;
 	}
 
 	/// <summary>带标签的数值输入行（整数）。</summary>
@@ -319,15 +319,15 @@ internal static class Widgets
 		// tint with accent-coloured text.
 		GUI.DrawTexture(r, Theme.RoundedRect(r.height / 2f, color), ScaleMode.StretchToFill, alphaBlend: true);
 		DrawStroke(r, accent);
-		Color color2 = (filled ? Color.white : accent);
-		GUI.Label(r, text, Label(12, color2, TextAnchor.MiddleCenter, FontStyle.Bold));
+		Color textColor = (filled ? Color.white : accent);
+		GUI.Label(r, text, Label(12, textColor, TextAnchor.MiddleCenter, FontStyle.Bold));
 	}
 
 	/// <summary>下拉框：点击收起/展开，展开时弹出选项卡（弹窗在 DrawDropdownPopup 中统一绘制）。</summary>
 	public static int Dropdown(Rect r, string key, int index, string[] options, bool enabled)
 	{
-		bool flag = enabled && r.Contains(Event.current.mousePosition);
-		GUI.DrawTexture(r, Theme.RoundedRect(8f, flag ? Theme.RowHover : Theme.InputBg), ScaleMode.StretchToFill, alphaBlend: true);
+		bool hovered = enabled && r.Contains(Event.current.mousePosition);
+		GUI.DrawTexture(r, Theme.RoundedRect(8f, hovered ? Theme.RowHover : Theme.InputBg), ScaleMode.StretchToFill, alphaBlend: true);
 		// Only one dropdown can be open at a time, identified by key in the shared OpenKey, so
 		// every dropdown drawn in a frame needs its own key.
 		DrawStroke(r, (OpenKey == key) ? Theme.Accent : Theme.CardStroke);
@@ -387,33 +387,33 @@ internal static class Widgets
 		float width = Mathf.Max(_openRect.width, 150f);
 		// Each row is 26px plus 8px of padding, capped at 216px, so at most eight rows fit; 3
 		// options give an 86px popup, while 12 options are cut to 216px.
-		float num = Mathf.Min((float)_openOptions.Length * 26f + 8f, 216f);
-		float num2 = _openRect.yMax + 4f;
+		float height = Mathf.Min((float)_openOptions.Length * 26f + 8f, 216f);
+		float y = _openRect.yMax + 4f;
 		// If the popup would run past the viewport bottom, it opens above the box instead, but
 		// never above viewport.y.
-		if (num2 + num > viewport.yMax)
+		if (y + height > viewport.yMax)
 		{
-			num2 = Mathf.Max(viewport.y, _openRect.y - num - 4f);
+			y = Mathf.Max(viewport.y, _openRect.y - height - 4f);
 		}
-		Rect rect = new Rect(_openRect.x, num2, width, num);
+		Rect rect = new Rect(_openRect.x, y, width, height);
 		GUI.DrawTexture(rect, Theme.RoundedRect(8f, Theme.PopupBg), ScaleMode.StretchToFill, alphaBlend: true);
 		Theme.DrawGradientBorder(rect, 8f);
 		for (int i = 0; i < _openOptions.Length; i++)
 		{
-			Rect rect2 = new Rect(rect.x + 4f, rect.y + 4f + (float)i * 26f, rect.width - 8f, 26f);
+			Rect row = new Rect(rect.x + 4f, rect.y + 4f + (float)i * 26f, rect.width - 8f, 26f);
 			// Rows beyond the capped height are neither drawn nor pickable.
-			if (rect2.yMax > rect.yMax - 2f)
+			if (row.yMax > rect.yMax - 2f)
 			{
 				break;
 			}
-			bool flag = rect2.Contains(Event.current.mousePosition);
-			bool flag2 = i == _openIndex;
-			if (flag)
+			bool hovered = row.Contains(Event.current.mousePosition);
+			bool isCurrent = i == _openIndex;
+			if (hovered)
 			{
-				GUI.DrawTexture(rect2, Theme.RoundedRect(6f, Theme.RowHover), ScaleMode.StretchToFill, alphaBlend: true);
+				GUI.DrawTexture(row, Theme.RoundedRect(6f, Theme.RowHover), ScaleMode.StretchToFill, alphaBlend: true);
 			}
-			GUI.Label(rect2, (flag2 ? "● " : "   ") + _openOptions[i], Label(13, flag2 ? Theme.Accent : (flag ? Theme.TextPrimary : Theme.TextSecondary)));
-			if (GUI.Button(rect2, GUIContent.none, GUIStyle.none))
+			GUI.Label(row, (isCurrent ? "● " : "   ") + _openOptions[i], Label(13, isCurrent ? Theme.Accent : (hovered ? Theme.TextPrimary : Theme.TextSecondary)));
+			if (GUI.Button(row, GUIContent.none, GUIStyle.none))
 			{
 				// The pick is stored with its key instead of being returned, because the popup is
 				// drawn after the owning Dropdown call has already finished for this frame.
@@ -450,13 +450,13 @@ internal static class Widgets
 		// Text colour follows whether the incoming text is empty; the field uses the same padded
 		// input style as TextField.
 		GUIStyle style = InputStyle((!string.IsNullOrEmpty(text)) ? Theme.TextPrimary : Theme.TextDisabled);
-		string text2 = GUI.TextField(r, text ?? "", style);
+		string result = GUI.TextField(r, text ?? "", style);
 		// The placeholder is drawn over the field only during Repaint and only while the text is
 		// empty.
 		if (string.IsNullOrEmpty(text) && Event.current.type == EventType.Repaint)
 		{
 			GUI.Label(new Rect(r.x + 10f, r.y, r.width - 20f, r.height), placeholder, Label(14, Theme.TextDisabled));
 		}
-		return text2;
+		return result;
 	}
 }
