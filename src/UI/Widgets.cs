@@ -387,7 +387,7 @@ internal static class Widgets
 		float width = Mathf.Max(_openRect.width, 150f);
 		// Each row is 26px plus 8px of padding, capped at 216px, so at most eight rows fit; 3
 		// options give an 86px popup, while 12 options are cut to 216px.
-		float height = Mathf.Min((float)_openOptions.Length * 26f + 8f, 216f);
+		float height = Mathf.Min(_openOptions.Length * 26f + 8f, 216f);
 		float y = _openRect.yMax + 4f;
 		// If the popup would run past the viewport bottom, it opens above the box instead, but
 		// never above viewport.y.
@@ -400,7 +400,7 @@ internal static class Widgets
 		Theme.DrawGradientBorder(rect, 8f);
 		for (int i = 0; i < _openOptions.Length; i++)
 		{
-			Rect row = new Rect(rect.x + 4f, rect.y + 4f + (float)i * 26f, rect.width - 8f, 26f);
+			Rect row = new Rect(rect.x + 4f, rect.y + 4f + i * 26f, rect.width - 8f, 26f);
 			// Rows beyond the capped height are neither drawn nor pickable.
 			if (row.yMax > rect.yMax - 2f)
 			{
