@@ -151,7 +151,6 @@ internal static class Widgets
 		// The switch is a 56x22 track at the right edge, vertically centred, which is why the
 		// label width stops 64px short.
 		Rect rect = new Rect(r.x + r.width - 60f, r.y + r.height / 2f - 11f, 56f, 22f);
-		_ = rect.Contains(Event.current.mousePosition);
 		if (enabled && GUI.Button(rect, GUIContent.none, GUIStyle.none))
 		{
 			value = !value;
