@@ -16,7 +16,7 @@ internal sealed class SpawnEnemiesTab
     {
         var entries = spawn.GetEnemies();
         var players2 = players?.GetPlayers() ?? new List<PlayerSnapshot>();
-        var kind = spawn.Status(SpawnKind.Enemy);
-        SpawnCatalogView.Render(spawn, players2, entries, kind, isEnemy: true, state, config, permission, area);
+        var status = spawn.Status(SpawnKind.Enemy);
+        SpawnCatalogView.Render(spawn, players2, entries, status, isEnemy: true, state, config, permission, area);
     }
 }

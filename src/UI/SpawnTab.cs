@@ -21,7 +21,7 @@ internal static class SpawnCatalogView
     private static readonly string[] PositionLabels = { "本地玩家", "目标玩家", "随机位置", "卡车", "撤离点" };
 
     public static void Render(SpawnManager spawn, List<PlayerSnapshot> players,
-        List<SpawnEntry> entries, FeatureStatus kind, bool isEnemy,
+        List<SpawnEntry> entries, FeatureStatus status, bool isEnemy,
         PanelState state, PluginConfig config, PermissionManager permission, Rect area)
     {
         var allowed = permission.CanUsePanel;
@@ -41,9 +41,9 @@ internal static class SpawnCatalogView
 
         // An unsupported category stops after the banner and search box, so neither the list nor
         // the options box is drawn.
-        if (!kind.Supported)
+        if (!status.Supported)
         {
-            GUI.Label(new Rect(area.x, y, area.width, 60), "该类目不可用：" + kind.Reason,
+            GUI.Label(new Rect(area.x, y, area.width, 60), "该类目不可用：" + status.Reason,
                 Widgets.Label(14, Theme.TextDisabled, TextAnchor.MiddleLeft));
             return;
         }
@@ -150,7 +150,7 @@ internal sealed class SpawnItemsTab
 
         var players2 = players?.GetPlayers() ?? new List<PlayerSnapshot>();
         // Only the item category status gates the merged list, including its valuables and decors.
-        var kind = spawn.Status(SpawnKind.Item);
-        SpawnCatalogView.Render(spawn, players2, entries, kind, isEnemy: false, state, config, permission, area);
+        var status = spawn.Status(SpawnKind.Item);
+        SpawnCatalogView.Render(spawn, players2, entries, status, isEnemy: false, state, config, permission, area);
     }
 }
