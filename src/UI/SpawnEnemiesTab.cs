@@ -15,8 +15,8 @@ internal sealed class SpawnEnemiesTab
     public void Draw(SpawnManager spawn, PlayerManager players, PanelState state, PluginConfig config, PermissionManager permission, Rect area)
     {
         var entries = spawn.GetEnemies();
-        var players2 = players?.GetPlayers() ?? new List<PlayerSnapshot>();
+        var playerList = players?.GetPlayers() ?? new List<PlayerSnapshot>();
         var status = spawn.Status(SpawnKind.Enemy);
-        SpawnCatalogView.Render(spawn, players2, entries, status, isEnemy: true, state, config, permission, area);
+        SpawnCatalogView.Render(spawn, playerList, entries, status, isEnemy: true, state, config, permission, area);
     }
 }

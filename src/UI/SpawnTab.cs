@@ -148,9 +148,9 @@ internal sealed class SpawnItemsTab
         entries.AddRange(spawn.GetValuables());
         entries.AddRange(spawn.GetDecors());
 
-        var players2 = players?.GetPlayers() ?? new List<PlayerSnapshot>();
+        var playerList = players?.GetPlayers() ?? new List<PlayerSnapshot>();
         // Only the item category status gates the merged list, including its valuables and decors.
         var status = spawn.Status(SpawnKind.Item);
-        SpawnCatalogView.Render(spawn, players2, entries, status, isEnemy: false, state, config, permission, area);
+        SpawnCatalogView.Render(spawn, playerList, entries, status, isEnemy: false, state, config, permission, area);
     }
 }
