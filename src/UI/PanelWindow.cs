@@ -88,14 +88,14 @@ internal sealed class PanelWindow
     {
         // The label and tab arrays are matched by index and must stay the same length and order;
         // buttons step 52 px, so seven of them span 364 px below the title bar.
-        var icons = new[] { "玩家管理", "生成物品", "生成敌人", "世界回合", "作弊开关", "中途加入", "设置" };
+        var labels = new[] { "玩家管理", "生成物品", "生成敌人", "世界回合", "作弊开关", "中途加入", "设置" };
         var tabs = new[] { PanelTab.Players, PanelTab.SpawnItems, PanelTab.SpawnEnemies, PanelTab.World, PanelTab.Cheats, PanelTab.LateJoin, PanelTab.Settings };
 
         var x = _window.x + 16f;
         var y = _window.y + 56f;
         for (var i = 0; i < tabs.Length; i++)
         {
-            if (Widgets.NavButton(new Rect(x, y, 134f, 44f), icons[i], _state.ActiveTab == tabs[i]))
+            if (Widgets.NavButton(new Rect(x, y, 134f, 44f), labels[i], _state.ActiveTab == tabs[i]))
                 _state.SwitchTo(tabs[i]);
             y += 52f;
         }
