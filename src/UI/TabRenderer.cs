@@ -45,9 +45,9 @@ internal sealed class TabRenderer
         // 18 pixels narrower to leave room for the vertical scrollbar; anything a tab draws below
         // 1600 pixels cannot be scrolled to.
         var content = new Rect(0, 0, inner.width - 18, ContentHeight);
-        var consumed = state.Scroll(state.ActiveTab);
+        var scroll = state.Scroll(state.ActiveTab);
         // BeginScrollView returns the offset updated by this frame's input.
-        consumed = GUI.BeginScrollView(view, consumed, content);
+        scroll = GUI.BeginScrollView(view, scroll, content);
 
         // Origin is 0,0 because inside the scroll view coordinates are relative to the content
         // rect.
@@ -66,7 +66,7 @@ internal sealed class TabRenderer
         // Must pair with BeginScrollView; the offset is saved after it so this frame's scrolling
         // persists for the tab.
         GUI.EndScrollView();
-        state.SetScroll(state.ActiveTab, consumed);
+        state.SetScroll(state.ActiveTab, scroll);
     }
 
     // 由外部注入。
