@@ -119,12 +119,12 @@ internal sealed class LateJoinTab
             Widgets.Label(15, bridge.IsInstalled ? Theme.TextPrimary : Theme.TextDisabled, TextAnchor.MiddleLeft, FontStyle.Bold));
 
         var capY = r.y + 38;
-        var ok = new Rect(r.x + inset, capY, 76f, 20f);
-        Widgets.Chip(ok,
+        var loadedChip = new Rect(r.x + inset, capY, 76f, 20f);
+        Widgets.Chip(loadedChip,
             bridge.IsInstalled ? "已加载" : "未加载",
             bridge.IsInstalled ? Theme.HealthBar : Theme.TextDisabled,
             bridge.IsInstalled);
-        var x = ok.xMax + 8f;
+        var x = loadedChip.xMax + 8f;
         Widgets.Chip(new Rect(x, capY, 66f, 20f),
             permission.IsHost ? "主机端" : "非主机", permission.IsHost ? Theme.Accent : Theme.TextDisabled, false);
         x += 74f;
