@@ -43,7 +43,7 @@ internal static class HudBanner
             Theme.DrawGradientBorder(r, 8f);
             GUI.DrawTexture(new Rect(r.x + 6, r.y + 8, 3, r.height - 16), Theme.RoundedRect(1.5f, ColorOf(n.Kind), 128), ScaleMode.StretchToFill);
 
-            GUI.Label(new Rect(r.x + 18, r.y, r.width - SmallHeight, r.height), n.Text,
+            GUI.Label(new Rect(r.x + 18, r.y, r.width - 30, r.height), n.Text,
                 n.Big ? Widgets.Label(14, Theme.TextPrimary, TextAnchor.MiddleLeft, FontStyle.Bold)
                       : Widgets.Label(13, Theme.TextSecondary));
 
