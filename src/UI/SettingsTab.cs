@@ -33,14 +33,13 @@ internal sealed class SettingsTab
         // Seeded only while null, so a hotkey changed elsewhere is not shown here while this
         // instance holds text.
         _hotkeyInput ??= config.PanelHotkey.Value.ToString();
-        var ki = GUI.TextField(new Rect(area.x + 128, y, 140, 28), _hotkeyInput);
-        _hotkeyInput = ki;
+        _hotkeyInput = GUI.TextField(new Rect(area.x + 128, y, 140, 28), _hotkeyInput);
         if (GUI.Button(new Rect(area.x + 284, y, 90, 28), "应用"))
         {
             // Case-insensitive enum name parse; numeric text that names no key and a comma list of
             // names (which the parse would merge into one value) are refused too, and a failed
             // parse leaves the config unchanged and shows an error instead.
-            if (!ki.Contains(',') && Enum.TryParse<KeyCode>(ki, true, out var key) && Enum.IsDefined(typeof(KeyCode), key))
+            if (!_hotkeyInput.Contains(',') && Enum.TryParse<KeyCode>(_hotkeyInput, true, out var key) && Enum.IsDefined(typeof(KeyCode), key))
             {
                 config.PanelHotkey.Value = key;
                 state.Notify($"面板热键已设为 {key}", true);
