@@ -74,8 +74,8 @@ internal sealed class SettingsTab
         y += 38;
         // Range 12 to 28; the value is written only when the slider reports a change, so the
         // config is not rewritten every frame.
-        int size = Widgets.SliderRow(new Rect(area.x, y, w, 28), "字体大小", config.FontSize.Value, 12, 28, out var sc);
-        if (sc) config.FontSize.Value = size;
+        int size = Widgets.SliderRow(new Rect(area.x, y, w, 28), "字体大小", config.FontSize.Value, 12, 28, out var sizeChanged);
+        if (sizeChanged) config.FontSize.Value = size;
         y += 44;
 
         // —— 通用 ——
