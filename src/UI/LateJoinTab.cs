@@ -141,8 +141,8 @@ internal sealed class LateJoinTab
             Widgets.Label(12, Theme.TextSecondary, TextAnchor.MiddleLeft, FontStyle.Normal));
 
         // 顶栏右侧放刷新按钮。
-        var sb = new Rect(r.xMax - 100f, r.y + 10f, 84f, 26f);
-        if (Widgets.ActionButton(sb, "刷新", true))
+        var refreshButton = new Rect(r.xMax - 100f, r.y + 10f, 84f, 26f);
+        if (Widgets.ActionButton(refreshButton, "刷新", true))
         {
             // Passing true to Refresh is the manual rescan path, unlike the plain per-frame call
             // at the top of Draw.
@@ -306,8 +306,8 @@ internal sealed class LateJoinTab
         DrawIntEntry(new Rect(area.x, y, colW - 8f, RowH), "出生保护秒数", config.EnhSpawnGuardSeconds, state, allowed,
             v => config.EnhSpawnGuardSeconds.Value = Mathf.Clamp(v, 0, 30));
         Widgets.Toggle(new Rect(area.x + colW, y, colW - 8f, RowH),
-            "出生时传送到队友身边", "", config.EnhSpawnGuardTeleport.Value, allowed, out var tp);
-        if (tp) { config.EnhSpawnGuardTeleport.Value = !config.EnhSpawnGuardTeleport.Value; state.Notify("出生传送：" + (config.EnhSpawnGuardTeleport.Value ? "开" : "关")); }
+            "出生时传送到队友身边", "", config.EnhSpawnGuardTeleport.Value, allowed, out var teleport);
+        if (teleport) { config.EnhSpawnGuardTeleport.Value = !config.EnhSpawnGuardTeleport.Value; state.Notify("出生传送：" + (config.EnhSpawnGuardTeleport.Value ? "开" : "关")); }
         y += RowStep;
 
         EnhToggle(new Rect(area.x, y, area.width, RowH), "迟到追赶补偿", "已有进度时补发金钱：基础 + 每层系数 × 已完成层数",
