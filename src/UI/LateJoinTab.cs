@@ -119,12 +119,12 @@ internal sealed class LateJoinTab
             Widgets.Label(15, bridge.IsInstalled ? Theme.TextPrimary : Theme.TextDisabled, TextAnchor.MiddleLeft, FontStyle.Bold));
 
         var capY = r.y + 38;
-        var ok = new Rect(r.x + inset, capY, 76f, 20f);
-        Widgets.Chip(ok,
+        var loadedChip = new Rect(r.x + inset, capY, 76f, 20f);
+        Widgets.Chip(loadedChip,
             bridge.IsInstalled ? "已加载" : "未加载",
             bridge.IsInstalled ? Theme.HealthBar : Theme.TextDisabled,
             bridge.IsInstalled);
-        var x = ok.xMax + 8f;
+        var x = loadedChip.xMax + 8f;
         Widgets.Chip(new Rect(x, capY, 66f, 20f),
             permission.IsHost ? "主机端" : "非主机", permission.IsHost ? Theme.Accent : Theme.TextDisabled, false);
         x += 74f;
@@ -141,8 +141,8 @@ internal sealed class LateJoinTab
             Widgets.Label(12, Theme.TextSecondary, TextAnchor.MiddleLeft, FontStyle.Normal));
 
         // 顶栏右侧放刷新按钮。
-        var sb = new Rect(r.xMax - 100f, r.y + 10f, 84f, 26f);
-        if (Widgets.ActionButton(sb, "刷新", true))
+        var refreshButton = new Rect(r.xMax - 100f, r.y + 10f, 84f, 26f);
+        if (Widgets.ActionButton(refreshButton, "刷新", true))
         {
             // Passing true to Refresh is the manual rescan path, unlike the plain per-frame call
             // at the top of Draw.
@@ -306,8 +306,8 @@ internal sealed class LateJoinTab
         DrawIntEntry(new Rect(area.x, y, colW - 8f, RowH), "出生保护秒数", config.EnhSpawnGuardSeconds, state, allowed,
             v => config.EnhSpawnGuardSeconds.Value = Mathf.Clamp(v, 0, 30));
         Widgets.Toggle(new Rect(area.x + colW, y, colW - 8f, RowH),
-            "出生时传送到队友身边", "", config.EnhSpawnGuardTeleport.Value, allowed, out var tp);
-        if (tp) { config.EnhSpawnGuardTeleport.Value = !config.EnhSpawnGuardTeleport.Value; state.Notify("出生传送：" + (config.EnhSpawnGuardTeleport.Value ? "开" : "关")); }
+            "出生时传送到队友身边", "", config.EnhSpawnGuardTeleport.Value, allowed, out var teleport);
+        if (teleport) { config.EnhSpawnGuardTeleport.Value = !config.EnhSpawnGuardTeleport.Value; state.Notify("出生传送：" + (config.EnhSpawnGuardTeleport.Value ? "开" : "关")); }
         y += RowStep;
 
         EnhToggle(new Rect(area.x, y, area.width, RowH), "迟到追赶补偿", "已有进度时补发金钱：基础 + 每层系数 × 已完成层数",
