@@ -815,7 +815,7 @@ public sealed class MenuKitRuntime : MonoBehaviour
             MenuKitWidgets.DrawDropdownOverlay();
             // Toast width is min(560 * scale, screen width - 120); at scale 1 on a 1920-wide
             // screen, that is 560.
-            MenuKitWidgets.DrawToasts(Mathf.Min(MinMainH * _scale, Screen.width - 120f));
+            MenuKitWidgets.DrawToasts(Mathf.Min(560f * _scale, Screen.width - 120f));
             MenuKitWidgets.DrawModal();
             GUI.skin = previous;
         }
@@ -862,7 +862,7 @@ public sealed class MenuKitRuntime : MonoBehaviour
         PanelBg(bar, 12, Styles.Theme.TopBar);
         GUI.DrawTexture(new Rect(win.x, win.y + TopBarH * s - 1f, win.width, 1f), MenuKitStyles.Rounded(1, Styles.Theme.Border));
         GUI.DrawTexture(new Rect(win.x + 18 * s, win.y + 17 * s, 3 * s, 20 * s), MenuKitStyles.Rounded(2, Styles.Theme.Accent));
-        GUI.Label(new Rect(win.x + 28 * s, win.y + 7 * s, 320 * s, StatusH * s), "MenuKit", Styles.TopTitle);
+        GUI.Label(new Rect(win.x + 28 * s, win.y + 7 * s, 320 * s, 26 * s), "MenuKit", Styles.TopTitle);
         GUI.Label(new Rect(win.x + 28 * s, win.y + 30 * s, 320 * s, 18 * s), MenuKitLoc.T("menu.subtitle", MenuKey), Styles.Caption);
 
         // The top-bar controls are laid out right to left: close, then theme, then the search box
@@ -1197,8 +1197,8 @@ public sealed class MenuKitRuntime : MonoBehaviour
         PanelBg(bar, 12, Styles.Theme.TopBar);
         GUI.DrawTexture(new Rect(win.x, bar.yMax - 1f, win.width, 1f), MenuKitStyles.Rounded(1, Styles.Theme.Border));
         GUI.DrawTexture(new Rect(win.x + 16 * s, win.y + 15 * s, 3 * s, 18 * s), MenuKitStyles.Rounded(2, Styles.Theme.Accent));
-        GUI.Label(new Rect(win.x + StatusH * s, win.y + 6 * s, win.width - 80 * s, 24 * s), MenuKitLoc.T("menu.quick"), Styles.TopTitle);
-        GUI.Label(new Rect(win.x + StatusH * s, win.y + StatusH * s, win.width - 80 * s, 16 * s), MenuKitLoc.T("menu.quick.subtitle", QuickKey), Styles.Caption);
+        GUI.Label(new Rect(win.x + 26 * s, win.y + 6 * s, win.width - 80 * s, 24 * s), MenuKitLoc.T("menu.quick"), Styles.TopTitle);
+        GUI.Label(new Rect(win.x + 26 * s, win.y + 26 * s, win.width - 80 * s, 16 * s), MenuKitLoc.T("menu.quick.subtitle", QuickKey), Styles.Caption);
         if (GUI.Button(new Rect(win.xMax - 40 * s, win.y + 9 * s, 28 * s, 28 * s), "×", Styles.IconButton)) Close();
 
         // Content height is the window minus the 46 bar, one pad and the 34 footer; the page is
