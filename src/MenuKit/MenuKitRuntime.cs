@@ -802,11 +802,11 @@ public sealed class MenuKitRuntime : MonoBehaviour
             {
                 Rect full = ToScreenRect(_baseWindow, MinMainW, MinMainH);
                 // Dark wash over the scene; only the theme backdrop's alpha is used.
-                Color bd = Styles.Theme.Backdrop;
+                Color backdrop = Styles.Theme.Backdrop;
                 // Fills the whole screen with black at the theme backdrop's alpha; the quick panel
                 // uses 55% of that alpha.
                 GUI.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), MenuKitStyles.Rounded(
-                    2, new Color(0, 0, 0, bd.a)));
+                    2, new Color(0, 0, 0, backdrop.a)));
                 DrawMainWindow(full);
             }
             GUI.enabled = true;
@@ -1184,8 +1184,8 @@ public sealed class MenuKitRuntime : MonoBehaviour
         float s = _scale;
         Event e = Event.current;
         Rect win = ToScreenRect(_quickWindow, MinQuickW, MinQuickH);
-        Color bd2 = Styles.Theme.Backdrop;
-        GUI.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), MenuKitStyles.Rounded(2, new Color(0, 0, 0, bd2.a * 0.55f)));
+        Color backdrop = Styles.Theme.Backdrop;
+        GUI.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), MenuKitStyles.Rounded(2, new Color(0, 0, 0, backdrop.a * 0.55f)));
         if (Styles.Theme.Glass)
         {
             GUI.DrawTexture(new Rect(win.x, win.y + 6 * s, win.width, win.height),
