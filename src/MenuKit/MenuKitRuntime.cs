@@ -1100,11 +1100,11 @@ public sealed class MenuKitRuntime : MonoBehaviour
         Rect box = new Rect(x, y, w, totalH);
         GUI.DrawTexture(box, MenuKitStyles.Rounded(8, Styles.Theme.PanelAlt));
         GUI.depth = -1;
-        float yy = box.y + 3 * s;
+        float rowY = box.y + 3 * s;
         for (int i = 0; i < _searchHits.Count; ++i)
         {
             MenuSearchEntry hit = _searchHits[i];
-            Rect row = new Rect(box.x + 3 * s, yy, box.width - 6 * s, rowH);
+            Rect row = new Rect(box.x + 3 * s, rowY, box.width - 6 * s, rowH);
             // The path follows the title inside a rich-text color tag.
             string label = hit.Title + "   <color=#88888880>" + hit.Path + "</color>";
             if (GUI.Button(row, label, Styles.NavItem))
@@ -1116,7 +1116,7 @@ public sealed class MenuKitRuntime : MonoBehaviour
                 _searchFocus = false;
                 GUI.FocusControl(null);
             }
-            yy += rowH + 1f;
+            rowY += rowH + 1f;
         }
         GUI.depth = 0;
     }
