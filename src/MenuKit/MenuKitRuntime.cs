@@ -867,19 +867,19 @@ public sealed class MenuKitRuntime : MonoBehaviour
 
         // The top-bar controls are laid out right to left: close, then theme, then the search box
         // to the left of the theme button.
-        float close = 28 * s;
-        Rect closeRect = new Rect(win.xMax - 16 * s - close, win.y + 13 * s, close, close);
+        float buttonSize = 28 * s;
+        Rect closeRect = new Rect(win.xMax - 16 * s - buttonSize, win.y + 13 * s, buttonSize, buttonSize);
         if (GUI.Button(closeRect, "×", Styles.IconButton)) Close();
-        Rect themeRect = new Rect(closeRect.x - close - 6 * s, closeRect.y, close, close);
+        Rect themeRect = new Rect(closeRect.x - buttonSize - 6 * s, closeRect.y, buttonSize, buttonSize);
         if (GUI.Button(themeRect, "◎", Styles.IconButton)) CycleTheme();
 
         // The search box takes 30% of the window width, kept between 180 and 360 scaled units.
         float searchW = Mathf.Clamp(win.width * 0.30f, 180 * s, 360 * s);
         _searchFieldRect = new Rect(themeRect.x - searchW - 10 * s, win.y + Pad * s, searchW, 30 * s);
         GUI.SetNextControlName("mk_search");
-        string tf = _search ?? "";
+        string previousSearch = _search ?? "";
         // Input is limited to 120 characters.
-        _search = GUI.TextField(_searchFieldRect, tf, 120, Styles.TextField);
+        _search = GUI.TextField(_searchFieldRect, previousSearch, 120, Styles.TextField);
         if (string.IsNullOrEmpty(_search) && !_searchFocus)
         {
             GUI.Label(new Rect(_searchFieldRect.x + 9 * s, _searchFieldRect.y, _searchFieldRect.width - 16 * s, _searchFieldRect.height),
@@ -891,7 +891,7 @@ public sealed class MenuKitRuntime : MonoBehaviour
         // A focus release requested from Update is applied here, during the draw pass.
         if (_clearSearchFocus) { GUI.FocusControl(null); _clearSearchFocus = false; _searchFocus = false; }
         // Any edit resets the search cache to null, so the next RefreshSearch rebuilds the hits.
-        if (!string.Equals(tf, _search ?? "", System.StringComparison.Ordinal)) { _search = _search ?? ""; _lastSearchText = null; }
+        if (!string.Equals(previousSearch, _search ?? "", System.StringComparison.Ordinal)) { _search = _search ?? ""; _lastSearchText = null; }
 
         // --- drag handling (on the top bar, excluding its buttons) ---
         Rect dragArea = new Rect(win.x, win.y, win.width - (searchW + 100 * s), TopBarH * s);
