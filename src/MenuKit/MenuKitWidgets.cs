@@ -138,7 +138,7 @@ namespace RepoManagerMod.MenuKit
 #pragma warning disable CS0618
             GUI.depth = -2;
             // A full-screen translucent black texture dims everything behind the dialog.
-            GUI.DrawTexture(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), MenuKitStyles.Rounded(2, new Color(0f, 0f, 0f, 0.55f)));
+            GUI.DrawTexture(new Rect(0f, 0f, Screen.width, Screen.height), MenuKitStyles.Rounded(2, new Color(0f, 0f, 0f, 0.55f)));
             // Width is 430 scaled, capped to leave 20 px on each side of narrow screens. Height is
             // fixed at 176 scaled, with a 56-unit rect for the body text.
             float w = Mathf.Min(430f * Scale, Screen.width - 40f), h = 176f * Scale;
