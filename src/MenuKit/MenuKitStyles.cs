@@ -226,12 +226,12 @@ namespace RepoManagerMod.MenuKit
                     c = new Color(c.r * .55f + body.r * .45f, c.g * .55f + body.g * .45f, c.b * .55f + body.b * .45f, c.a * .65f + body.a * .35f);
                     // The rim colour varies only with x, shading from edge on the first column to
                     // edge2 on the last.
-                    Color diagonal = Color.Lerp(edge, edge2, x / n);
+                    Color rimColor = Color.Lerp(edge, edge2, x / n);
                     // Full strength on the outline, fading to 0 at rim pixels inward, then
                     // weighted between 0.45 and 1 by depth. Example: rim 2.4, edgeDist 1.2 and
                     // depth 0 give 0.5 × 0.45 = 0.225.
                     float rimIntensity = Mathf.Clamp01(1f - edgeDist / rim) * (.45f + .55f * depth);
-                    c = Color.Lerp(c, diagonal, rimIntensity * .92f);
+                    c = Color.Lerp(c, rimColor, rimIntensity * .92f);
                     // Multiplying alpha last cuts the corners without changing the colour.
                     c.a *= coverage;
                     pixels[y * size + x] = c;
