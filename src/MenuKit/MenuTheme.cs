@@ -39,13 +39,13 @@ namespace RepoManagerMod.MenuKit
         public Color GlassEdge2;
         public Color GlassGlow;
 
-        public MenuTheme(MenuThemeId id, string nameKey, Color veil, Color panel, Color card, Color input,
-            Color stroke, Color text, Color subtext, Color accent, Color danger, Color success,
+        public MenuTheme(MenuThemeId id, string nameKey, Color backdrop, Color panel, Color panelAlt, Color card,
+            Color border, Color text, Color muted, Color accent, Color danger, Color success,
             float panelRadius = 12f, float controlRadius = 8f)
         {
             Id = id; NameKey = nameKey;
-            Backdrop = veil; Panel = panel; PanelAlt = card; Card = input; Border = stroke;
-            Text = text; Muted = subtext; Accent = accent; Danger = danger; Success = success;
+            Backdrop = backdrop; Panel = panel; PanelAlt = panelAlt; Card = card; Border = border;
+            Text = text; Muted = muted; Accent = accent; Danger = danger; Success = success;
             PanelRadius = panelRadius; CardRadius = controlRadius;
             // derived chrome surfaces: sidebar = panel blend, topbar/status = neutral blends
             TopBar = Mix(PanelAlt, Panel, 0.35f);

@@ -18,8 +18,8 @@ namespace RepoManagerMod.MenuKit
     {
         /// <summary>
         /// Built once and only read after that. The six plain themes pass their ten colours by
-        /// position in the same order that the glass entries name them: veil, panel, card, input,
-        /// stroke, text, subtext, accent, danger, success. The glass entries also set a 14/10
+        /// position in the same order that the glass entries name them: backdrop, panel, panelAlt, card,
+        /// border, text, muted, accent, danger, success. The glass entries also set a 14/10
         /// corner radius instead of 12/8, and use object initialisers to add the Glass flag and
         /// their extra colours.
         /// </summary>
@@ -70,8 +70,8 @@ namespace RepoManagerMod.MenuKit
             /// 樱花玻璃：淡粉玻璃面板 + 深棕正文 + 樱花粉强调。
             [MenuThemeId.Sakura] = new MenuTheme(MenuThemeId.Sakura,
                 "theme.sakura",
-                veil: Hex("#2B1620", 0.45f), panel: Hex("#FFDCE9", 0.58f), card: Hex("#FFF0F6", 0.46f), input: Hex("#FFFFFF", 0.30f),
-                stroke: Hex("#FFC4D8", 0.55f), text: Hex("#3B1F2B", 1f), subtext: Hex("#6B4557", 1f),
+                backdrop: Hex("#2B1620", 0.45f), panel: Hex("#FFDCE9", 0.58f), panelAlt: Hex("#FFF0F6", 0.46f), card: Hex("#FFFFFF", 0.30f),
+                border: Hex("#FFC4D8", 0.55f), text: Hex("#3B1F2B", 1f), muted: Hex("#6B4557", 1f),
                 accent: Hex("#FF7EA8", 1f), danger: Hex("#E23E5F", 1f), success: Hex("#2FA871", 1f),
                 panelRadius: 14, controlRadius: 10)
             {
@@ -85,8 +85,8 @@ namespace RepoManagerMod.MenuKit
             /// 流金玻璃：暗琥珀面板 + 米金正文 + 流金强调。
             [MenuThemeId.Gold] = new MenuTheme(MenuThemeId.Gold,
                 "theme.gold",
-                veil: Hex("#1A1206", 0.46f), panel: Hex("#241A0A", 0.66f), card: Hex("#33240F", 0.58f), input: Hex("#3E2C12", 0.36f),
-                stroke: Hex("#D8B25A", 0.50f), text: Hex("#FFF3D2", 1f), subtext: Hex("#D5B87E", 1f),
+                backdrop: Hex("#1A1206", 0.46f), panel: Hex("#241A0A", 0.66f), panelAlt: Hex("#33240F", 0.58f), card: Hex("#3E2C12", 0.36f),
+                border: Hex("#D8B25A", 0.50f), text: Hex("#FFF3D2", 1f), muted: Hex("#D5B87E", 1f),
                 accent: Hex("#F3C24F", 1f), danger: Hex("#FF6A57", 1f), success: Hex("#93D47A", 1f),
                 panelRadius: 14, controlRadius: 10)
             {
@@ -100,8 +100,8 @@ namespace RepoManagerMod.MenuKit
             /// 极光玻璃：靛紫雾面板 + 冷白正文 + 紫蓝强调。
             [MenuThemeId.Aurora] = new MenuTheme(MenuThemeId.Aurora,
                 "theme.aurora",
-                veil: Hex("#0A0A1E", 0.46f), panel: Hex("#171030", 0.62f), card: Hex("#221746", 0.54f), input: Hex("#2C1F58", 0.34f),
-                stroke: Hex("#8E7BFF", 0.45f), text: Hex("#F3EFFF", 1f), subtext: Hex("#B4A9DE", 1f),
+                backdrop: Hex("#0A0A1E", 0.46f), panel: Hex("#171030", 0.62f), panelAlt: Hex("#221746", 0.54f), card: Hex("#2C1F58", 0.34f),
+                border: Hex("#8E7BFF", 0.45f), text: Hex("#F3EFFF", 1f), muted: Hex("#B4A9DE", 1f),
                 accent: Hex("#8E7BFF", 1f), danger: Hex("#FF5E8A", 1f), success: Hex("#5FE3B0", 1f),
                 panelRadius: 14, controlRadius: 10)
             {
@@ -116,8 +116,8 @@ namespace RepoManagerMod.MenuKit
             /// 浅色底用深色字反而最干净。
             [MenuThemeId.Crystal] = new MenuTheme(MenuThemeId.Crystal,
                 "theme.crystal",
-                veil: Hex("#071018", 0.40f), panel: Hex("#E6F6FF", 0.50f), card: Hex("#F2FBFF", 0.40f), input: Hex("#FFFFFF", 0.26f),
-                stroke: Hex("#BFE4F7", 0.50f), text: Hex("#0B2735", 1f), subtext: Hex("#47697B", 1f),
+                backdrop: Hex("#071018", 0.40f), panel: Hex("#E6F6FF", 0.50f), panelAlt: Hex("#F2FBFF", 0.40f), card: Hex("#FFFFFF", 0.26f),
+                border: Hex("#BFE4F7", 0.50f), text: Hex("#0B2735", 1f), muted: Hex("#47697B", 1f),
                 accent: Hex("#1FA9DF", 1f), danger: Hex("#D93B4E", 1f), success: Hex("#1E9C68", 1f),
                 panelRadius: 14, controlRadius: 10)
             {
