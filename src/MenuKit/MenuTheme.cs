@@ -41,12 +41,12 @@ namespace RepoManagerMod.MenuKit
 
         public MenuTheme(MenuThemeId id, string nameKey, Color backdrop, Color panel, Color panelAlt, Color card,
             Color border, Color text, Color muted, Color accent, Color danger, Color success,
-            float panelRadius = 12f, float controlRadius = 8f)
+            float panelRadius = 12f, float cardRadius = 8f)
         {
             Id = id; NameKey = nameKey;
             Backdrop = backdrop; Panel = panel; PanelAlt = panelAlt; Card = card; Border = border;
             Text = text; Muted = muted; Accent = accent; Danger = danger; Success = success;
-            PanelRadius = panelRadius; CardRadius = controlRadius;
+            PanelRadius = panelRadius; CardRadius = cardRadius;
             // derived chrome surfaces: sidebar = panel blend, topbar/status = neutral blends
             TopBar = Mix(PanelAlt, Panel, 0.35f);
             // Each derived colour lies between the two panel colours: Sidebar is 45% of the way

@@ -30,42 +30,42 @@ namespace RepoManagerMod.MenuKit
                 Hex("#0B1116", 0.72f), Hex("#111A21", 0.98f), Hex("#18242D", 1f), Hex("#1D2B35", 1f),
                 Hex("#3A5363", 1f), Hex("#EAF3F8", 1f), Hex("#91A7B5", 1f),
                 Hex("#FF5A36", 1f), Hex("#FF5F6D", 1f), Hex("#65D38B", 1f),
-                panelRadius: 12, controlRadius: 8),
+                panelRadius: 12, cardRadius: 8),
 
             [MenuThemeId.Light] = new MenuTheme(MenuThemeId.Light,
                 "theme.light",
                 Hex("#1A2228", 0.45f), Hex("#F4F7F9", 0.98f), Hex("#E7EEF3", 1f), Hex("#FFFFFF", 1f),
                 Hex("#B9C9D4", 1f), Hex("#15242F", 1f), Hex("#5A7180", 1f),
                 Hex("#D94824", 1f), Hex("#C22B38", 1f), Hex("#1F8A4C", 1f),
-                panelRadius: 12, controlRadius: 8),
+                panelRadius: 12, cardRadius: 8),
 
             [MenuThemeId.HighContrast] = new MenuTheme(MenuThemeId.HighContrast,
                 "theme.highContrast",
                 Hex("#000000", 0.82f), Hex("#000000", 1f), Hex("#101010", 1f), Hex("#161616", 1f),
                 Hex("#FFFFFF", 1f), Hex("#FFFFFF", 1f), Hex("#C8C8C8", 1f),
                 Hex("#FFD400", 1f), Hex("#FF4D4D", 1f), Hex("#47FF8A", 1f),
-                panelRadius: 12, controlRadius: 8),
+                panelRadius: 12, cardRadius: 8),
 
             [MenuThemeId.Ocean] = new MenuTheme(MenuThemeId.Ocean,
                 "theme.ocean",
                 Hex("#04121A", 0.72f), Hex("#0A2430", 0.98f), Hex("#0F3542", 1f), Hex("#123F4D", 1f),
                 Hex("#2D7186", 1f), Hex("#E6FBFF", 1f), Hex("#8AC4D4", 1f),
                 Hex("#4FE3C1", 1f), Hex("#FF6B6B", 1f), Hex("#7BEFA1", 1f),
-                panelRadius: 12, controlRadius: 8),
+                panelRadius: 12, cardRadius: 8),
 
             [MenuThemeId.Amber] = new MenuTheme(MenuThemeId.Amber,
                 "theme.amber",
                 Hex("#161006", 0.74f), Hex("#241A0B", 0.98f), Hex("#33240F", 1f), Hex("#3D2C14", 1f),
                 Hex("#7A5A21", 1f), Hex("#FFF6E0", 1f), Hex("#C9B184", 1f),
                 Hex("#FFB02E", 1f), Hex("#FF5A46", 1f), Hex("#9BD97A", 1f),
-                panelRadius: 12, controlRadius: 8),
+                panelRadius: 12, cardRadius: 8),
 
             [MenuThemeId.Violet] = new MenuTheme(MenuThemeId.Violet,
                 "theme.violet",
                 Hex("#100A18", 0.74f), Hex("#1B1128", 0.98f), Hex("#271A38", 1f), Hex("#302145", 1f),
                 Hex("#5D3F7C", 1f), Hex("#F4ECFF", 1f), Hex("#B9A6CC", 1f),
                 Hex("#D98CFF", 1f), Hex("#FF5F8F", 1f), Hex("#71E0B0", 1f),
-                panelRadius: 12, controlRadius: 8),
+                panelRadius: 12, cardRadius: 8),
 
             /// 樱花玻璃：淡粉玻璃面板 + 深棕正文 + 樱花粉强调。
             [MenuThemeId.Sakura] = new MenuTheme(MenuThemeId.Sakura,
@@ -73,7 +73,7 @@ namespace RepoManagerMod.MenuKit
                 backdrop: Hex("#2B1620", 0.45f), panel: Hex("#FFDCE9", 0.58f), panelAlt: Hex("#FFF0F6", 0.46f), card: Hex("#FFFFFF", 0.30f),
                 border: Hex("#FFC4D8", 0.55f), text: Hex("#3B1F2B", 1f), muted: Hex("#6B4557", 1f),
                 accent: Hex("#FF7EA8", 1f), danger: Hex("#E23E5F", 1f), success: Hex("#2FA871", 1f),
-                panelRadius: 14, controlRadius: 10)
+                panelRadius: 14, cardRadius: 10)
             {
                 Glass = true,
                 GlassTop = Hex("#FFFFFF", 0.40f), GlassBottom = Hex("#FFD9E6", 0.26f),
@@ -88,7 +88,7 @@ namespace RepoManagerMod.MenuKit
                 backdrop: Hex("#1A1206", 0.46f), panel: Hex("#241A0A", 0.66f), panelAlt: Hex("#33240F", 0.58f), card: Hex("#3E2C12", 0.36f),
                 border: Hex("#D8B25A", 0.50f), text: Hex("#FFF3D2", 1f), muted: Hex("#D5B87E", 1f),
                 accent: Hex("#F3C24F", 1f), danger: Hex("#FF6A57", 1f), success: Hex("#93D47A", 1f),
-                panelRadius: 14, controlRadius: 10)
+                panelRadius: 14, cardRadius: 10)
             {
                 Glass = true,
                 GlassTop = Hex("#FFE7A8", 0.26f), GlassBottom = Hex("#5A400F", 0.20f),
@@ -103,7 +103,7 @@ namespace RepoManagerMod.MenuKit
                 backdrop: Hex("#0A0A1E", 0.46f), panel: Hex("#171030", 0.62f), panelAlt: Hex("#221746", 0.54f), card: Hex("#2C1F58", 0.34f),
                 border: Hex("#8E7BFF", 0.45f), text: Hex("#F3EFFF", 1f), muted: Hex("#B4A9DE", 1f),
                 accent: Hex("#8E7BFF", 1f), danger: Hex("#FF5E8A", 1f), success: Hex("#5FE3B0", 1f),
-                panelRadius: 14, controlRadius: 10)
+                panelRadius: 14, cardRadius: 10)
             {
                 Glass = true,
                 GlassTop = Hex("#6FF0FF", 0.22f), GlassBottom = Hex("#3A1E6E", 0.22f),
@@ -119,7 +119,7 @@ namespace RepoManagerMod.MenuKit
                 backdrop: Hex("#071018", 0.40f), panel: Hex("#E6F6FF", 0.50f), panelAlt: Hex("#F2FBFF", 0.40f), card: Hex("#FFFFFF", 0.26f),
                 border: Hex("#BFE4F7", 0.50f), text: Hex("#0B2735", 1f), muted: Hex("#47697B", 1f),
                 accent: Hex("#1FA9DF", 1f), danger: Hex("#D93B4E", 1f), success: Hex("#1E9C68", 1f),
-                panelRadius: 14, controlRadius: 10)
+                panelRadius: 14, cardRadius: 10)
             {
                 Glass = true,
                 GlassTop = Hex("#FFFFFF", 0.46f), GlassBottom = Hex("#CFEFFF", 0.22f),
