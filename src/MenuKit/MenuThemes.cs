@@ -172,13 +172,13 @@ namespace RepoManagerMod.MenuKit
             hex = hex.TrimStart('#');
             // Each pair of digits becomes one 0–1 channel. For example "#FF8000" gives r = 1, g =
             // 128/255 ≈ 0.502, b = 0.
-            return new Color(Convert(hex.Substring(0, 2)), Convert(hex.Substring(2, 2)), Convert(hex.Substring(4, 2)), a);
+            return new Color(Channel(hex.Substring(0, 2)), Channel(hex.Substring(2, 2)), Channel(hex.Substring(4, 2)), a);
         }
 
         /// <summary>
         /// Reads a two-digit base-16 byte and scales it to 0–1, so "FF" gives 1 and "00" gives 0.
         /// Bad digits throw FormatException.
         /// </summary>
-        static float Convert(string s) => System.Convert.ToByte(s, 16) / 255f;
+        static float Channel(string s) => Convert.ToByte(s, 16) / 255f;
     }
 }
