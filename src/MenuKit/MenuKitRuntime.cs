@@ -1160,10 +1160,10 @@ public sealed class MenuKitRuntime : MonoBehaviour
             {
                 ConfigDefinition def = entries[j].Key;
                 string name = ModText.Key(mod.Guid, def.Section, def.Key);
-                bool hit = name.ToLowerInvariant().Contains(lower)
+                bool matches = name.ToLowerInvariant().Contains(lower)
                     || def.Key.ToLowerInvariant().Contains(lower)
                     || def.Section.ToLowerInvariant().Contains(lower);
-                if (!hit) continue;
+                if (!matches) continue;
                 // Copied into per-iteration locals, so each delegate opens its own mod and key.
                 ModConfigCatalog.ModItem target = mod;
                 string key = def.Key;
