@@ -802,11 +802,11 @@ public sealed class MenuKitRuntime : MonoBehaviour
             {
                 Rect full = ToScreenRect(_baseWindow, MinMainW, MinMainH);
                 // Dark wash over the scene; only the theme backdrop's alpha is used.
-                Color bd = Styles.Theme.Backdrop;
+                Color backdrop = Styles.Theme.Backdrop;
                 // Fills the whole screen with black at the theme backdrop's alpha; the quick panel
                 // uses 55% of that alpha.
                 GUI.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), MenuKitStyles.Rounded(
-                    2, new Color(0, 0, 0, bd.a)));
+                    2, new Color(0, 0, 0, backdrop.a)));
                 DrawMainWindow(full);
             }
             GUI.enabled = true;
@@ -815,7 +815,7 @@ public sealed class MenuKitRuntime : MonoBehaviour
             MenuKitWidgets.DrawDropdownOverlay();
             // Toast width is min(560 * scale, screen width - 120); at scale 1 on a 1920-wide
             // screen, that is 560.
-            MenuKitWidgets.DrawToasts(Mathf.Min(MinMainH * _scale, Screen.width - 120f));
+            MenuKitWidgets.DrawToasts(Mathf.Min(560f * _scale, Screen.width - 120f));
             MenuKitWidgets.DrawModal();
             GUI.skin = previous;
         }
@@ -862,24 +862,24 @@ public sealed class MenuKitRuntime : MonoBehaviour
         PanelBg(bar, 12, Styles.Theme.TopBar);
         GUI.DrawTexture(new Rect(win.x, win.y + TopBarH * s - 1f, win.width, 1f), MenuKitStyles.Rounded(1, Styles.Theme.Border));
         GUI.DrawTexture(new Rect(win.x + 18 * s, win.y + 17 * s, 3 * s, 20 * s), MenuKitStyles.Rounded(2, Styles.Theme.Accent));
-        GUI.Label(new Rect(win.x + 28 * s, win.y + 7 * s, 320 * s, StatusH * s), "MenuKit", Styles.TopTitle);
+        GUI.Label(new Rect(win.x + 28 * s, win.y + 7 * s, 320 * s, 26 * s), "MenuKit", Styles.TopTitle);
         GUI.Label(new Rect(win.x + 28 * s, win.y + 30 * s, 320 * s, 18 * s), MenuKitLoc.T("menu.subtitle", MenuKey), Styles.Caption);
 
         // The top-bar controls are laid out right to left: close, then theme, then the search box
         // to the left of the theme button.
-        float close = 28 * s;
-        Rect closeRect = new Rect(win.xMax - 16 * s - close, win.y + 13 * s, close, close);
+        float buttonSize = 28 * s;
+        Rect closeRect = new Rect(win.xMax - 16 * s - buttonSize, win.y + 13 * s, buttonSize, buttonSize);
         if (GUI.Button(closeRect, "×", Styles.IconButton)) Close();
-        Rect themeRect = new Rect(closeRect.x - close - 6 * s, closeRect.y, close, close);
+        Rect themeRect = new Rect(closeRect.x - buttonSize - 6 * s, closeRect.y, buttonSize, buttonSize);
         if (GUI.Button(themeRect, "◎", Styles.IconButton)) CycleTheme();
 
         // The search box takes 30% of the window width, kept between 180 and 360 scaled units.
         float searchW = Mathf.Clamp(win.width * 0.30f, 180 * s, 360 * s);
         _searchFieldRect = new Rect(themeRect.x - searchW - 10 * s, win.y + Pad * s, searchW, 30 * s);
         GUI.SetNextControlName("mk_search");
-        string tf = _search ?? "";
+        string previousSearch = _search ?? "";
         // Input is limited to 120 characters.
-        _search = GUI.TextField(_searchFieldRect, tf, 120, Styles.TextField);
+        _search = GUI.TextField(_searchFieldRect, previousSearch, 120, Styles.TextField);
         if (string.IsNullOrEmpty(_search) && !_searchFocus)
         {
             GUI.Label(new Rect(_searchFieldRect.x + 9 * s, _searchFieldRect.y, _searchFieldRect.width - 16 * s, _searchFieldRect.height),
@@ -891,7 +891,7 @@ public sealed class MenuKitRuntime : MonoBehaviour
         // A focus release requested from Update is applied here, during the draw pass.
         if (_clearSearchFocus) { GUI.FocusControl(null); _clearSearchFocus = false; _searchFocus = false; }
         // Any edit resets the search cache to null, so the next RefreshSearch rebuilds the hits.
-        if (!string.Equals(tf, _search ?? "", System.StringComparison.Ordinal)) { _search = _search ?? ""; _lastSearchText = null; }
+        if (!string.Equals(previousSearch, _search ?? "", System.StringComparison.Ordinal)) { _search = _search ?? ""; _lastSearchText = null; }
 
         // --- drag handling (on the top bar, excluding its buttons) ---
         Rect dragArea = new Rect(win.x, win.y, win.width - (searchW + 100 * s), TopBarH * s);
@@ -1100,11 +1100,11 @@ public sealed class MenuKitRuntime : MonoBehaviour
         Rect box = new Rect(x, y, w, totalH);
         GUI.DrawTexture(box, MenuKitStyles.Rounded(8, Styles.Theme.PanelAlt));
         GUI.depth = -1;
-        float yy = box.y + 3 * s;
+        float rowY = box.y + 3 * s;
         for (int i = 0; i < _searchHits.Count; ++i)
         {
             MenuSearchEntry hit = _searchHits[i];
-            Rect row = new Rect(box.x + 3 * s, yy, box.width - 6 * s, rowH);
+            Rect row = new Rect(box.x + 3 * s, rowY, box.width - 6 * s, rowH);
             // The path follows the title inside a rich-text color tag.
             string label = hit.Title + "   <color=#88888880>" + hit.Path + "</color>";
             if (GUI.Button(row, label, Styles.NavItem))
@@ -1116,7 +1116,7 @@ public sealed class MenuKitRuntime : MonoBehaviour
                 _searchFocus = false;
                 GUI.FocusControl(null);
             }
-            yy += rowH + 1f;
+            rowY += rowH + 1f;
         }
         GUI.depth = 0;
     }
@@ -1160,10 +1160,10 @@ public sealed class MenuKitRuntime : MonoBehaviour
             {
                 ConfigDefinition def = entries[j].Key;
                 string name = ModText.Key(mod.Guid, def.Section, def.Key);
-                bool hit = name.ToLowerInvariant().Contains(lower)
+                bool matches = name.ToLowerInvariant().Contains(lower)
                     || def.Key.ToLowerInvariant().Contains(lower)
                     || def.Section.ToLowerInvariant().Contains(lower);
-                if (!hit) continue;
+                if (!matches) continue;
                 // Copied into per-iteration locals, so each delegate opens its own mod and key.
                 ModConfigCatalog.ModItem target = mod;
                 string key = def.Key;
@@ -1184,8 +1184,8 @@ public sealed class MenuKitRuntime : MonoBehaviour
         float s = _scale;
         Event e = Event.current;
         Rect win = ToScreenRect(_quickWindow, MinQuickW, MinQuickH);
-        Color bd2 = Styles.Theme.Backdrop;
-        GUI.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), MenuKitStyles.Rounded(2, new Color(0, 0, 0, bd2.a * 0.55f)));
+        Color backdrop = Styles.Theme.Backdrop;
+        GUI.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), MenuKitStyles.Rounded(2, new Color(0, 0, 0, backdrop.a * 0.55f)));
         if (Styles.Theme.Glass)
         {
             GUI.DrawTexture(new Rect(win.x, win.y + 6 * s, win.width, win.height),
@@ -1197,8 +1197,8 @@ public sealed class MenuKitRuntime : MonoBehaviour
         PanelBg(bar, 12, Styles.Theme.TopBar);
         GUI.DrawTexture(new Rect(win.x, bar.yMax - 1f, win.width, 1f), MenuKitStyles.Rounded(1, Styles.Theme.Border));
         GUI.DrawTexture(new Rect(win.x + 16 * s, win.y + 15 * s, 3 * s, 18 * s), MenuKitStyles.Rounded(2, Styles.Theme.Accent));
-        GUI.Label(new Rect(win.x + StatusH * s, win.y + 6 * s, win.width - 80 * s, 24 * s), MenuKitLoc.T("menu.quick"), Styles.TopTitle);
-        GUI.Label(new Rect(win.x + StatusH * s, win.y + StatusH * s, win.width - 80 * s, 16 * s), MenuKitLoc.T("menu.quick.subtitle", QuickKey), Styles.Caption);
+        GUI.Label(new Rect(win.x + 26 * s, win.y + 6 * s, win.width - 80 * s, 24 * s), MenuKitLoc.T("menu.quick"), Styles.TopTitle);
+        GUI.Label(new Rect(win.x + 26 * s, win.y + 26 * s, win.width - 80 * s, 16 * s), MenuKitLoc.T("menu.quick.subtitle", QuickKey), Styles.Caption);
         if (GUI.Button(new Rect(win.xMax - 40 * s, win.y + 9 * s, 28 * s, 28 * s), "×", Styles.IconButton)) Close();
 
         // Content height is the window minus the 46 bar, one pad and the 34 footer; the page is
