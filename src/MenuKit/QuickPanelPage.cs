@@ -271,13 +271,13 @@ namespace RepoManagerMod.MenuKit
 
                 for (int i = 0; i < recentRefs.Count; i++)
                 {
-                    var etry = recentRefs[i];
+                    var entry = recentRefs[i];
                     Rect row = new Rect(r.x, y, r.width, recentRowH - 4f * s);
-                    string k = ModText.Key(etry.Mod.Guid, etry.Def.Section, etry.Def.Key);
+                    string k = ModText.Key(entry.Mod.Guid, entry.Def.Section, entry.Def.Key);
                     // The mod name is appended through a rich-text color tag in the NavItem style.
-                    if (GUI.Button(row, k + "    <color=#8A9AA6>" + etry.Mod.DisplayName + "</color>", MenuKitWidgets.Styles.NavItem))
+                    if (GUI.Button(row, k + "    <color=#8A9AA6>" + entry.Mod.DisplayName + "</color>", MenuKitWidgets.Styles.NavItem))
                     {
-                        _rt.OpenModConfig(etry.Mod, etry.Def.Key);
+                        _rt.OpenModConfig(entry.Mod, entry.Def.Key);
                         // Leaves the loop after opening, so no further rows are drawn this frame.
                         break;
                     }
