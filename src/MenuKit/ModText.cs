@@ -338,9 +338,9 @@ internal static class ModText
         if (HasChinese(key)) return key;
         // A null guid or section becomes an empty segment in the concatenation, so the composite
         // key still forms without throwing.
-        string mk = guid + "|" + section + "|" + key;
-        if (Exact.TryGetValue(mk, out string v)) return v;
-        if (Keys.TryGetValue(key, out string v2)) return v2;
+        string optionKey = guid + "|" + section + "|" + key;
+        if (Exact.TryGetValue(optionKey, out string v)) return v;
+        if (Keys.TryGetValue(key, out string keyName)) return keyName;
         return TranslateWords(key);
     }
 
@@ -352,8 +352,8 @@ internal static class ModText
     {
         if (string.IsNullOrEmpty(fallback)) return "";
         if (HasChinese(fallback)) return fallback;
-        string mk = guid + "|" + section + "|" + key;
-        return Descriptions.TryGetValue(mk, out string v) ? v : fallback;
+        string optionKey = guid + "|" + section + "|" + key;
+        return Descriptions.TryGetValue(optionKey, out string v) ? v : fallback;
     }
 
     /// <summary>
