@@ -50,14 +50,14 @@ namespace RepoManagerMod.MenuKit
             y += 82f * s;
 
             // 统计卡
-            float stat = 10f * s;
+            float gap = 10f * s;
             // Three cards share the width with two gaps. For example, 400 wide at s=1 gives (400 −
             // 20) / 3 ≈ 126.7 per card.
-            float sw = (content.width - stat * 2f) / 3f;
+            float sw = (content.width - gap * 2f) / 3f;
             float sh = 88f * s;
             MenuKitWidgets.StatCard(new Rect(content.x, y, sw, sh), RoomStore.TotalRooms.ToString(), MenuKitLoc.T("menu.rooms.count"), null, true);
-            MenuKitWidgets.StatCard(new Rect(content.x + sw + stat, y, sw, sh), RoomStore.JoinableRooms.ToString(), MenuKitLoc.T("menu.rooms.joinable"));
-            MenuKitWidgets.StatCard(new Rect(content.x + (sw + stat) * 2f, y, sw, sh), RoomStore.TotalPlayers.ToString(), MenuKitLoc.T("menu.rooms.players"));
+            MenuKitWidgets.StatCard(new Rect(content.x + sw + gap, y, sw, sh), RoomStore.JoinableRooms.ToString(), MenuKitLoc.T("menu.rooms.joinable"));
+            MenuKitWidgets.StatCard(new Rect(content.x + (sw + gap) * 2f, y, sw, sh), RoomStore.TotalPlayers.ToString(), MenuKitLoc.T("menu.rooms.players"));
             y += sh + 10f * s;
 
             // 状态行 + 刷新按钮
