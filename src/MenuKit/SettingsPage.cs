@@ -83,12 +83,12 @@ namespace RepoManagerMod.MenuKit
             y += rows * (ch + pad) + 6f * s;
 
             // 缩放
-            float cur2 = _rt.Config.UiScale.Value;
+            float uiScale = _rt.Config.UiScale.Value;
             // The slider range is 0.75 to 2.0.
-            float v = MenuKitWidgets.Slider(new Rect(content.x, y, content.width, 30f * s), MenuKitLoc.T("menu.scale"), cur2, 0.75f, 2.0f);
+            float newScale = MenuKitWidgets.Slider(new Rect(content.x, y, content.width, 30f * s), MenuKitLoc.T("menu.scale"), uiScale, 0.75f, 2.0f);
             // SetScale is called only for changes larger than 0.002, so an unmoved slider does not
             // trigger it every frame.
-            if (Mathf.Abs(v - cur2) > 0.002f) _rt.SetScale(v);
+            if (Mathf.Abs(newScale - uiScale) > 0.002f) _rt.SetScale(newScale);
             y += 38f * s;
 
             // 语言
