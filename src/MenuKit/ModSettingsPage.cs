@@ -365,13 +365,13 @@ namespace RepoManagerMod.MenuKit
         }
 
         /// <summary>
-        /// Uses three keys: favKey for favourites and change reports, key as the localised label,
+        /// Uses two keys and a label: favKey for favourites and change reports, label for display,
         /// and bufKey for the text buffer and the dropdown id.
         /// </summary>
         void DrawEntryRow(Rect row, float s, ConfigEntryBase entry, ConfigDefinition def)
         {
             string favKey = MenuFavorites.MakeKey(_mod.Guid, def.Section, def.Key);
-            string key = ModText.Key(_mod.Guid, def.Section, def.Key);
+            string label = ModText.Key(_mod.Guid, def.Section, def.Key);
             Type type = entry.SettingType;
 
             // On hover the row gets a faint tint: the card colour mixed 8% towards the accent.
@@ -384,7 +384,7 @@ namespace RepoManagerMod.MenuKit
             // never less than 80·s.
             float controlW = Mathf.Clamp(row.width * 0.38f, 150f * s, 340f * s);
             float labelW = Mathf.Max(80f * s, row.width - controlW - starSize - 24f * s);
-            GUI.Label(new Rect(row.x + 6f * s, row.y + 2f * s, labelW, 20f * s), key, MenuKitWidgets.Styles.Label);
+            GUI.Label(new Rect(row.x + 6f * s, row.y + 2f * s, labelW, 20f * s), label, MenuKitWidgets.Styles.Label);
             GUI.Label(new Rect(row.x + 6f * s, row.y + 19f * s, labelW, 14f * s), def.Key + "  ·  " + type.Name, MenuKitWidgets.Styles.Caption);
             // The star toggles membership. Toggle's result picks the "added" or "removed" toast.
             if (MenuKitWidgets.StarButton(new Rect(row.xMax - starSize - 2f * s, row.y + (row.height - starSize) / 2f, starSize, starSize), MenuFavorites.Contains(favKey)))
@@ -400,7 +400,7 @@ namespace RepoManagerMod.MenuKit
                 // If the boxed value is not a bool, the toggle shows false.
                 bool b = entry.BoxedValue is bool ? (bool)entry.BoxedValue : false;
                 // After an apply, drawing of this row stops for the frame.
-                if (MenuKitWidgets.ToggleCompact(control, ref b)) { Apply(entry, b, key, favKey); return; }
+                if (MenuKitWidgets.ToggleCompact(control, ref b)) { Apply(entry, b, label, favKey); return; }
             }
             else if (type.IsEnum)
             {
@@ -416,7 +416,7 @@ namespace RepoManagerMod.MenuKit
                 // reports activity.
                 if (MenuKitWidgets.Dropdown(control, "cfg_" + bufKey, "", names, ref idx) && idx != before)
                 {
-                    try { Apply(entry, Enum.Parse(type, names[idx]), key, favKey); }
+                    try { Apply(entry, Enum.Parse(type, names[idx]), label, favKey); }
                     catch (Exception e) { MenuKitWidgets.Toast(e.Message, 3f); }
                 }
             }
@@ -432,7 +432,7 @@ namespace RepoManagerMod.MenuKit
                 if (MenuKitWidgets.Button(new Rect(control.xMax - 58f * s, control.y, 58f * s, control.height),
                         MenuKitLoc.T("menu.mods.apply")))
                 {
-                    ApplySerialized(entry, text, key, favKey);
+                    ApplySerialized(entry, text, label, favKey);
                     // The buffer is removed after the apply whether it succeeded or not, so next
                     // frame the field shows the saved value again.
                     _buffers.Remove(bufKey);
