@@ -121,10 +121,10 @@ namespace RepoManagerMod.MenuKit
             // refresh button sits in the right 120 of the card's width.
             var box = new Rect(content.x, y, content.width, 92f * s);
             MenuKitWidgets.Card(box);
-            string line1 = _bridge.IsInstalled
+            string headline = _bridge.IsInstalled
                 ? "● " + _bridge.DisplayName + "  v" + _bridge.Version
                 : "○ " + MenuKitLoc.T("menu.starlink.notInstalled");
-            GUI.Label(new Rect(box.x + 12f * s, box.y + 8f * s, box.width - 120f * s, 26f * s), line1,
+            GUI.Label(new Rect(box.x + 12f * s, box.y + 8f * s, box.width - 120f * s, 26f * s), headline,
                 _bridge.IsInstalled ? MenuKitWidgets.Styles.Title : MenuKitWidgets.Styles.Muted);
             GUI.Label(new Rect(box.x + 12f * s, box.y + 36f * s, box.width - 120f * s, 22f * s),
                 MenuKitLoc.T("menu.starlink.room") + "：" + _bridge.RoomText, MenuKitWidgets.Styles.Label);
