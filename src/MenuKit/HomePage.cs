@@ -99,7 +99,7 @@ namespace RepoManagerMod.MenuKit
             y += 6 * s;
             MenuKitWidgets.Divider(new Rect(content.x, y, content.width, 1));
             y += 12 * s;
-            MenuKitWidgets.Caption(new Rect(content.x, y, content.width, 44f * s), MenuKitLoc.T("menu.home.footer", _rt.MenuKey, _rt.QuickKey, "3.2.0"));
+            MenuKitWidgets.Caption(new Rect(content.x, y, content.width, 44f * s), MenuKitLoc.T("menu.home.footer", _rt.MenuKey, _rt.QuickKey, Plugin.Version));
         }
 
         public override IEnumerable<MenuSearchEntry> SearchEntries()
