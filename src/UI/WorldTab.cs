@@ -17,15 +17,15 @@ internal sealed class WorldTab
 	public void Draw(WorldManager world, PanelState state, PluginConfig config, PermissionManager permission, Rect area)
 	{
 		bool allowed = permission.CanUsePanel;
-		float num = area.y;
+		float y = area.y;
 		// The content width leaves 16px free on the right; the banner and the shop toggle use it.
 		int width = (int)(area.width - 16f);
-		Widgets.FeedbackBanner(new Rect(area.x, num, width, 28f), state);
-		num += 40f;
-		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "金钱");
-		num += 36f;
+		Widgets.FeedbackBanner(new Rect(area.x, y, width, 28f), state);
+		y += 40f;
+		Widgets.SectionTitle(new Rect(area.x, y, 200f, 26f), "金钱");
+		y += 36f;
 		FeatureStatus moneyStatus = world.MoneyStatus;
-		if (Widgets.ActionButton(new Rect(area.x, num, 110f, 28f), "读取金钱", allowed && moneyStatus.Supported))
+		if (Widgets.ActionButton(new Rect(area.x, y, 110f, 28f), "读取金钱", allowed && moneyStatus.Supported))
 		{
 			var (ok, message) = world.ReadMoney(out var value);
 			if (ok)
@@ -38,10 +38,10 @@ internal sealed class WorldTab
 			state.Notify(message, ok);
 		}
 		// Moving the slider writes its value into the text box, which 设定金钱 sends.
-		state.MoneySlider = Widgets.SliderRow(new Rect(area.x + 124f, num, 240f, 28f), "金钱", state.MoneySlider, 0, 999999, out var moved);
+		state.MoneySlider = Widgets.SliderRow(new Rect(area.x + 124f, y, 240f, 28f), "金钱", state.MoneySlider, 0, 999999, out var moved);
 		if (moved) state.MoneyInput = state.MoneySlider.ToString();
-		state.MoneyInput = GUI.TextField(new Rect(area.x + 380f, num, 110f, 28f), state.MoneyInput);
-		if (Widgets.ActionButton(new Rect(area.x + 500f, num, 110f, 28f), "设定金钱", allowed && moneyStatus.Supported, accent: true))
+		state.MoneyInput = GUI.TextField(new Rect(area.x + 380f, y, 110f, 28f), state.MoneyInput);
+		if (Widgets.ActionButton(new Rect(area.x + 500f, y, 110f, 28f), "设定金钱", allowed && moneyStatus.Supported, accent: true))
 		{
 			// The typed number wins; if it does not parse, for example "12a", the slider value is
 			// sent instead.
@@ -52,38 +52,38 @@ internal sealed class WorldTab
 			var (ok, message) = world.SetMoney(amount);
 			state.Notify(message, ok);
 		}
-		num += 44f;
-		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "商店");
-		num += 36f;
+		y += 44f;
+		Widgets.SectionTitle(new Rect(area.x, y, 200f, 26f), "商店");
+		y += 36f;
 		FeatureStatus shopStatus = world.ShopStatus;
 		// Toggle reports a click, not the new value, so the state flag is flipped here before it
 		// is applied.
-		if (Widgets.Toggle(new Rect(area.x, num, width, 30f), "免费商店", shopStatus.Reason, state.FreeShopOn, allowed && shopStatus.Supported, out var changed) && changed)
+		if (Widgets.Toggle(new Rect(area.x, y, width, 30f), "免费商店", shopStatus.Reason, state.FreeShopOn, allowed && shopStatus.Supported, out var changed) && changed)
 		{
 			state.FreeShopOn = !state.FreeShopOn;
 			var (ok, message) = world.SetFreeShop(state.FreeShopOn);
 			state.Notify(message, ok);
 		}
-		num += 44f;
-		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "切换场景（输入索引）");
-		num += 36f;
+		y += 44f;
+		Widgets.SectionTitle(new Rect(area.x, y, 200f, 26f), "切换场景（输入索引）");
+		y += 36f;
 		// The three inputs are copied to locals, passed by ref to SwitchRow, and written back
 		// afterwards.
 		string levelInput = state.LevelIndexInput;
 		string shopInput = state.ShopIndexInput;
 		string arenaInput = state.ArenaIndexInput;
-		SwitchRow(world.LevelStatus, "关卡", ref levelInput, allowed, area.x, ref num, world.SwitchLevel, state);
-		SwitchRow(world.ShopStatus, "商店", ref shopInput, allowed, area.x, ref num, world.SwitchShop, state);
-		SwitchRow(world.ArenaStatus, "竞技场", ref arenaInput, allowed, area.x, ref num, world.SwitchArena, state);
+		SwitchRow(world.LevelStatus, "关卡", ref levelInput, allowed, area.x, ref y, world.SwitchLevel, state);
+		SwitchRow(world.ShopStatus, "商店", ref shopInput, allowed, area.x, ref y, world.SwitchShop, state);
+		SwitchRow(world.ArenaStatus, "竞技场", ref arenaInput, allowed, area.x, ref y, world.SwitchArena, state);
 		state.LevelIndexInput = levelInput;
 		state.ShopIndexInput = shopInput;
 		state.ArenaIndexInput = arenaInput;
-		num += 14f;
-		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "层数进度");
-		num += 36f;
-		GUI.Label(new Rect(area.x, num, 120f, 26f), "已完成层数", Widgets.Label(14, Theme.TextSecondary));
-		state.LayerInput = GUI.TextField(new Rect(area.x + 120f, num, 90f, 26f), state.LayerInput);
-		if (Widgets.ActionButton(new Rect(area.x + 220f, num, 110f, 26f), "设置", allowed, accent: true))
+		y += 14f;
+		Widgets.SectionTitle(new Rect(area.x, y, 200f, 26f), "层数进度");
+		y += 36f;
+		GUI.Label(new Rect(area.x, y, 120f, 26f), "已完成层数", Widgets.Label(14, Theme.TextSecondary));
+		state.LayerInput = GUI.TextField(new Rect(area.x + 120f, y, 90f, 26f), state.LayerInput);
+		if (Widgets.ActionButton(new Rect(area.x + 220f, y, 110f, 26f), "设置", allowed, accent: true))
 		{
 			// A failed parse leaves 0, so empty or invalid input sets zero layers; this button
 			// checks only the permission.
@@ -91,10 +91,10 @@ internal sealed class WorldTab
 			var (ok, message) = world.SetCompletedLayers(layers);
 			state.Notify(message, ok);
 		}
-		num += 44f;
-		Widgets.SectionTitle(new Rect(area.x, num, 200f, 26f), "撤离");
-		num += 36f;
-		Rect r = new Rect(area.x, num, 160f, 30f);
+		y += 44f;
+		Widgets.SectionTitle(new Rect(area.x, y, 200f, 26f), "撤离");
+		y += 36f;
+		Rect r = new Rect(area.x, y, 160f, 30f);
 		if (Widgets.ActionButton(r, "激活下一撤离点", allowed && world.ExtractionStatus.Supported))
 		{
 			var (ok, message) = world.ActivateNextExtraction();
