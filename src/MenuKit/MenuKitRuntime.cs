@@ -1164,12 +1164,9 @@ public sealed class MenuKitRuntime : MonoBehaviour
                     || def.Key.ToLowerInvariant().Contains(lower)
                     || def.Section.ToLowerInvariant().Contains(lower);
                 if (!matches) continue;
-                // Copied into per-iteration locals, so each delegate opens its own mod and key.
-                ModConfigCatalog.ModItem target = mod;
-                string key = def.Key;
                 _searchHits.Add(new MenuSearchEntry(name, mod.DisplayName + " / " + ModText.Section(mod.Guid, def.Section), delegate
                 {
-                    OpenModConfig(target, key);
+                    OpenModConfig(mod, def.Key);
                 }));
                 if (_searchHits.Count >= 8) return;
             }
